@@ -8,6 +8,7 @@ using OpenTK.Graphics.OpenGL;
 using OpenTK.Input;
 using OpenTK.Platform;
 using System.Diagnostics;
+using Boolean = System.Boolean;
 
 namespace PhotoDistorter
 {

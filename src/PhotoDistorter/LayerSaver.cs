@@ -137,7 +137,7 @@ namespace PhotoDistorter
 			GL.GetInteger(GetPName.MaxDrawBuffers, out capabilities[2]);
 			GL.GetInteger(GetPName.Stereo, out capabilities[3]);
 			GL.GetInteger(GetPName.Samples, out capabilities[4]);
-			GL.GetInteger(GetPName.DoubleBuffer, out capabilities[5]);
+			GL.GetInteger(GetPName.Doublebuffer, out capabilities[5]);
 			Console.WriteLine("max. ColorBuffers: " + capabilities[0]
 							+ " max. AuxBuffers: " + capabilities[1]
 							+ " max. DrawBuffers: " + capabilities[2]

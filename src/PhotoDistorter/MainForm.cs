@@ -120,7 +120,7 @@ namespace PhotoDistorter
         /// </summary>
         LinkedList<ImageLayer> image_layers=new LinkedList<ImageLayer>();
 
-        public Viewport_Display_Info viewport_display_info=new Viewport_Display_Info();
+        public Viewport_Display_Info viewport_display_info=new Viewport_Display_Info { viewport_size = new VecF2D() };
 
         /// <summary>
         /// 1 = idle (a red/green cursor cross is drawn), 2 = dragging a destination handle, 0 =
@@ -518,7 +518,7 @@ namespace PhotoDistorter
 
         /// <summary>
         /// Shader files are read from Data\Shaders next to the executable. The loop strips the file
-        /// name by cutting at the last backslash of the executable path.
+        /// name by cutting at the last directory separator of the executable path.
         /// </summary>
         private void loadShaders()
         {
@@ -527,7 +527,7 @@ namespace PhotoDistorter
             {
                 char c = System.Windows.Forms.Application.ExecutablePath.ElementAt(i);
 
-                if(Application.ExecutablePath.ElementAt(i)=='\\'){
+                if(Application.ExecutablePath.ElementAt(i)==Path.DirectorySeparatorChar){
                     program_path = Application.ExecutablePath.Substring(0,i);
                     break;
                 }
@@ -833,7 +833,7 @@ namespace PhotoDistorter
             double[,] p_star = this.selected_image_layer.mls_struct.p_star;
             double[,] q_star = this.selected_image_layer.mls_struct.q_star;
 
-            double[] FA = this.selected_image_layer.mls_struct.FA;
+            double[,] FA = this.selected_image_layer.mls_struct.FA;
 
             VecF2D f_v = new VecF2D();
             // X uses column one of M (Ma, Mc) and Y uses column two (Mb, Md). Swapping them would
@@ -2356,7 +2356,7 @@ namespace PhotoDistorter
             {
                 char c = System.Windows.Forms.Application.ExecutablePath.ElementAt(i);
 
-                if (Application.ExecutablePath.ElementAt(i) == '\\')
+                if (Application.ExecutablePath.ElementAt(i) == Path.DirectorySeparatorChar)
                 {
                     program_path = Application.ExecutablePath.Substring(0, i);
                     break;
@@ -2381,7 +2381,7 @@ namespace PhotoDistorter
             {
                 char c=System.Windows.Forms.Application.ExecutablePath.ElementAt(i);
 
-                if(Application.ExecutablePath.ElementAt(i)=='\\'){
+                if(Application.ExecutablePath.ElementAt(i)==Path.DirectorySeparatorChar){
                     program_path = Application.ExecutablePath.Substring(0,i);
                     break;
                 }
@@ -2660,7 +2660,7 @@ namespace PhotoDistorter
 
         private void documentationToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            string target = "Data\\doc\\index.html";
+            string target = Path.Combine("Data", "doc", "index.html");
 
             try
             {
@@ -2846,6 +2846,9 @@ namespace PhotoDistorter
             this.gl_control.Size = new System.Drawing.Size(714, 511);
             this.gl_control.TabIndex = 0;
             this.gl_control.VSync = false;
+            // Reading the handle creates the control's window and so its GL context, which the
+            // resize handlers and postInit call GL with.
+            System.IntPtr gl_handle = this.gl_control.Handle;
             this.gl_control.Load += new System.EventHandler(this.glControl_Load);
             this.gl_control.Paint += new System.Windows.Forms.PaintEventHandler(this.glControl1_Paint);
             this.gl_control.MouseMove += new System.Windows.Forms.MouseEventHandler(this.glControl1_MouseMove);
