@@ -254,9 +254,9 @@ namespace PhotoDistorter
 				g.DrawImage(bmp, reg_dest, temp, GraphicsUnit.Pixel);
 				}
 			}
-			// copy exif data from original file
+			// copy exif data from original file, where GDI+ can (Mono's libgdiplus refuses every item)
 			for (int i = 0; i < _image_layer.bitmap.PropertyItems.Count(); i++)
-				b.SetPropertyItem(_image_layer.bitmap.PropertyItems[i]);
+				try { b.SetPropertyItem(_image_layer.bitmap.PropertyItems[i]); } catch (NotSupportedException) { }
 			// The extension is appended here; save_path is expected without one. An unlisted
 			// format string saves nothing.
 			if (_save_file_format == "png") b.Save(save_path + ".png", ImageFormat.Png);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -16,6 +17,7 @@ namespace PhotoDistorter.Tests
     {
         public static MainForm Start(params string[] args)
         {
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "lenses.XML"));
             MainForm form = args.Length > 0 ? new MainForm(args) : new MainForm();
             form.Show();
             Application.DoEvents();
@@ -37,7 +39,10 @@ namespace PhotoDistorter.Tests
 
         public static T Get<T>(object target, string field)
         {
-            return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+            Type type = target.GetType();
+            while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null)
+                type = type.BaseType;
+            return (T)type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
         }
 
         public static void Click(object target, string handler)
@@ -70,6 +75,55 @@ namespace PhotoDistorter.Tests
         }
 
         /// <summary>
+        /// Runs the action, and answers the first common dialog (file or colour) it opens.
+        /// </summary>
+        public static void AnswerDialog(Action action, Action<CommonDialog> answer)
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible);
+                if (box == null)
+                    return;
+                timer.Stop();
+                answer((CommonDialog)box.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
+            };
+            timer.Start();
+            action();
+            timer.Stop();
+        }
+
+        /// <summary>
+        /// Types the file name(s) into an open or save dialog and presses its button.
+        /// </summary>
+        public static void AnswerFileDialog(Action action, string file_name)
+        {
+            AnswerDialog(action, d =>
+            {
+                Get<ComboBox>(d, "fileNameComboBox").Text = file_name;
+                Get<Button>(d, "openSaveButton").PerformClick();
+            });
+        }
+
+        public static MouseEventArgs Mouse(MainForm form, MouseButtons button, float x, float y)
+        {
+            return new MouseEventArgs(button, 1, (int)x, (int)y, 0);
+        }
+
+        /// <summary>
+        /// A mouse drag on the GL view in GL coordinates (origin bottom left): move there, press,
+        /// move to the end, release.
+        /// </summary>
+        public static void Drag(MainForm form, float x0, float y0, float x1, float y1, MouseButtons button = MouseButtons.Left)
+        {
+            int h = Get<OpenTK.GLControl>(form, "gl_control").Height;
+            Call(form, "glControl1_MouseMove", null, Mouse(form, MouseButtons.None, x0, h - y0));
+            Call(form, "glControl1_MouseDown", null, Mouse(form, button, x0, h - y0));
+            Call(form, "glControl1_MouseMove", null, Mouse(form, button, x1, h - y1));
+            Call(form, "glControl1_MouseUp", null, Mouse(form, button, x1, h - y1));
+        }
+
+        /// <summary>
         /// Renders the view and reads it back.
         /// </summary>
         public static Bitmap Shot(MainForm form)
@@ -79,11 +133,29 @@ namespace PhotoDistorter.Tests
         }
 
         /// <summary>
+        /// The pixel at GL coordinates (origin bottom left) of a screenshot.
+        /// </summary>
+        public static Color Pixel(Bitmap shot, float x, float y)
+        {
+            return shot.GetPixel((int)x, shot.Height - 1 - (int)y);
+        }
+
+        public static LinkedList<ImageLayer> Layers(MainForm form)
+        {
+            return Get<LinkedList<ImageLayer>>(form, "image_layers");
+        }
+
+        public static Button[] Thumbnails(MainForm form)
+        {
+            return Get<LinkedList<Thumbnail_Layer_Button>>(form, "thumnail_layer_button_list").Select(t => t.button).ToArray();
+        }
+
+        /// <summary>
         /// A w x h test picture: left half red, right half blue, a green band across the top rows.
         /// </summary>
-        public static string Picture(int w = 200, int h = 100, string name = null)
+        public static string Picture(int w = 200, int h = 100)
         {
-            string path = Path.Combine(Path.GetTempPath(), (name ?? "pd_" + Guid.NewGuid().ToString("N")) + ".png");
+            string path = Path.Combine(Path.GetTempPath(), "pd_" + Guid.NewGuid().ToString("N") + ".png");
             using (Bitmap b = new Bitmap(w, h))
             {
                 for (int x = 0; x < w; x++)
