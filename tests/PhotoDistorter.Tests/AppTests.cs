@@ -52,18 +52,18 @@ namespace PhotoDistorter.Tests
             List<float> destinations;
             using (MainForm form = Gui.Start())
             {
-                Gui.AnswerFileDialog(() => Gui.Click(form, "loadImageToolStripMenuItem_Click"), picture);
+                Gui.AnswerFileDialog(form, () => Gui.Click(form, "loadImageToolStripMenuItem_Click"), picture);
                 Gui.Drag(form, 100, 100, 60, 80);
                 Gui.Drag(form, 300, 100, 340, 60);
                 Gui.Drag(form, 200, 250, 220, 290);
                 form.checksimilar.Checked = true;
                 form.selected_image_layer.alpha = 0.5f;
                 destinations = form.selected_image_layer.points_destination.SelectMany(p => new[] { p.X, p.Y }).ToList();
-                Gui.AnswerFileDialog(() => Gui.Click(form, "saveProjectToolStripMenuItem_Click"), dist);
+                Gui.AnswerFileDialog(form, () => Gui.Click(form, "saveProjectToolStripMenuItem_Click"), dist);
 
                 // the menu's load replaces what is there
                 form.loadNewImageTexture(Gui.Picture());
-                Gui.AnswerFileDialog(() => Gui.Click(form, "loadProjectToolStripMenuItem_Click"), dist);
+                Gui.AnswerFileDialog(form, () => Gui.Click(form, "loadProjectToolStripMenuItem_Click"), dist);
                 Assert.Single(Gui.Layers(form));
                 Assert.Equal(3, form.selected_image_layer.points_origin.Count);
             }
@@ -106,7 +106,7 @@ namespace PhotoDistorter.Tests
             {
                 form.loadNewImageTexture(Gui.Picture(200, 100));
                 form.loadNewImageTexture(Gui.Picture(100, 300));
-                Gui.AnswerFileDialog(() => Gui.Click(form, "exportAsImageSequenzeToolStripMenuItem_Click"), name + ".png");
+                Gui.AnswerFileDialog(form, () => Gui.Click(form, "exportAsImageSequenzeToolStripMenuItem_Click"), name + ".png");
             }
             using (Bitmap first = new Bitmap(name + "_0.png"), second = new Bitmap(name + "_1.png"))
             {

@@ -51,8 +51,8 @@ namespace PhotoDistorter.Tests
         }
 
         /// <summary>
-        /// Runs the action, and answers the first message box it opens with the given button;
-        /// returns the box's text (null when none opened).
+        /// Runs the action, and answers each message box it opens with the given button; returns
+        /// the first box's text (null when none opened).
         /// </summary>
         public static string AnswerMessageBox(Action action, string button = "OK")
         {
@@ -63,8 +63,7 @@ namespace PhotoDistorter.Tests
                 Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
                 if (box == null)
                     return;
-                timer.Stop();
-                text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                text = text ?? (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
                 Button b = box.Controls.OfType<Button>().First(c => c.Text.Replace("&", "") == button);
                 b.PerformClick();
             };
@@ -94,10 +93,16 @@ namespace PhotoDistorter.Tests
         }
 
         /// <summary>
-        /// Types the file name(s) into an open or save dialog and presses its button.
+        /// Types the file name(s) into the form's open or save dialog and presses its button. The
+        /// dialog starts in an empty folder: Mono's file dialog can deadlock closing while it makes
+        /// thumbnails of the pictures it shows.
         /// </summary>
-        public static void AnswerFileDialog(Action action, string file_name)
+        public static void AnswerFileDialog(MainForm form, Action action, string file_name)
         {
+            string empty = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(empty);
+            Get<FileDialog>(form, "openFile").InitialDirectory = empty;
+            Get<FileDialog>(form, "saveFile").InitialDirectory = empty;
             AnswerDialog(action, d =>
             {
                 Get<ComboBox>(d, "fileNameComboBox").Text = file_name;
@@ -108,6 +113,11 @@ namespace PhotoDistorter.Tests
         public static MouseEventArgs Mouse(MainForm form, MouseButtons button, float x, float y)
         {
             return new MouseEventArgs(button, 1, (int)x, (int)y, 0);
+        }
+
+        public static MouseEventArgs WithDelta(this MouseEventArgs e, int delta)
+        {
+            return new MouseEventArgs(e.Button, 0, e.X, e.Y, delta);
         }
 
         /// <summary>
@@ -138,6 +148,19 @@ namespace PhotoDistorter.Tests
         public static Color Pixel(Bitmap shot, float x, float y)
         {
             return shot.GetPixel((int)x, shot.Height - 1 - (int)y);
+        }
+
+        /// <summary>
+        /// Whether a pixel within one of GL coordinates (x, y) has that colour (lines land on
+        /// either side of a fractional position).
+        /// </summary>
+        public static bool Near(Bitmap shot, float x, float y, Color color)
+        {
+            for (int dx = -1; dx <= 1; dx++)
+                for (int dy = -1; dy <= 1; dy++)
+                    if (Pixel(shot, x + dx, y + dy).ToArgb() == color.ToArgb())
+                        return true;
+            return false;
         }
 
         public static LinkedList<ImageLayer> Layers(MainForm form)
