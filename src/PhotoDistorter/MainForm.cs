@@ -2518,8 +2518,9 @@ namespace PhotoDistorter
 
 
         /// <summary>
-        /// Rewarps every layer, for example after the lens coefficients were edited, then reselects
-        /// the layer that was selected before. refreshImageLayer changes the selection as it goes.
+        /// Rewarps every layer, for example after the lens coefficients were edited, then refreshes
+        /// the layer that was selected before, so its own settings are back in the controls and it
+        /// is rewarped with them. refreshImageLayer changes the selection as it goes.
         /// </summary>
         public void updateLens()
         {
@@ -2535,8 +2536,7 @@ namespace PhotoDistorter
             {
                 this.refreshImageLayer(i);
             }
-            this.selected_image_layer = this.image_layers.ElementAt(selected_layer_index);
-            this.applyChange();
+            this.refreshImageLayer(selected_layer_index);
         }
 
         /// <summary>

@@ -24,7 +24,15 @@ namespace PhotoDistorter.Tests
             using (MainForm form = Gui.Start())
             {
                 form.loadNewImageTexture(Gui.Picture(400, 300));
+                form.loadNewImageTexture(Gui.Picture(400, 300));
                 ImageLayer layer = form.selected_image_layer;
+                Assert.NotSame(layer, Gui.Layers(form).Last());
+                // two points, then their circles dragged apart: a rigid warp with no pre-alignment shift
+                Gui.Drag(form, 100, 100, 100, 100);
+                Gui.Drag(form, 300, 200, 300, 200);
+                Gui.Drag(form, 100, 100, 60, 100);
+                Gui.Drag(form, 300, 200, 340, 200);
+                Assert.Equal(2, layer.points_destination.Count);
                 Form dialog = Open(form, "lensSettingsToolStripMenuItem_Click", "ControlForm_LensSettings");
                 Assert.False(Gui.Get<TextBox>(dialog, "lens2_text").Enabled);
 
@@ -35,10 +43,15 @@ namespace PhotoDistorter.Tests
                 Gui.Get<TextBox>(dialog, "lens2_text").Text = "-0.3";
                 Gui.Call(dialog, "lens2_text_KeyDown", null, new KeyEventArgs(Keys.Return));
                 Assert.Equal(-0.3f, layer.lens.lens2);
-                // the corner, one half diagonal from the centre, comes 30 % nearer to it
-                Assert.Equal(200 - 200 * 0.7, layer.image_mesh.grid[0, 0].X, 0.1);
-                Assert.Equal(150 - 150 * 0.7, layer.image_mesh.grid[0, 0].Y, 0.1);
-                Assert.Equal(200, layer.image_mesh.grid[9, 9].X - layer.image_mesh.grid[9, 9].X + 200, 0.1);
+                // the selected layer keeps its own settings: its lens, and no mode (apply clears them)
+                Assert.Equal("lens_2", form.lenses_listBox.SelectedItem);
+                Assert.False(form.checkaffine.Checked || form.checksimilar.Checked || form.checkrigid.Checked || form.checkbeier.Checked);
+                // the corners, one half diagonal from the centre, come 30 % nearer to it (within a
+                // pixel: the points' origins land on texels, so the pre-alignment shifts a little)
+                Assert.Equal(200 - 200 * 0.7, layer.image_mesh.grid[0, 0].X, 1.0);
+                Assert.Equal(150 - 150 * 0.7, layer.image_mesh.grid[0, 0].Y, 1.0);
+                Assert.Equal(200 + 200 * 0.7, layer.image_mesh.grid[9, 9].X, 1.0);
+                Assert.Equal(150 + 150 * 0.7, layer.image_mesh.grid[9, 9].Y, 1.0);
 
                 TrackBar lens3 = Gui.Get<TrackBar>(dialog, "lens3_trackbar");
                 lens3.Value = 100;
