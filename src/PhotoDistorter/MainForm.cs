@@ -2518,9 +2518,9 @@ namespace PhotoDistorter
 
 
         /// <summary>
-        /// Rewarps every layer, for example after the lens coefficients were edited, then refreshes
-        /// the layer that was selected before, so its own settings are back in the controls and it
-        /// is rewarped with them. refreshImageLayer changes the selection as it goes.
+        /// Rewarps every layer, for example after the lens coefficients were edited. The layer that
+        /// was selected before goes last, so its own settings are back in the controls and it is
+        /// rewarped with them. refreshImageLayer changes the selection as it goes.
         /// </summary>
         public void updateLens()
         {
@@ -2534,7 +2534,8 @@ namespace PhotoDistorter
             }
             for (int i = 0; i < this.image_layers.Count(); i++)
             {
-                this.refreshImageLayer(i);
+                if (i != selected_layer_index)
+                    this.refreshImageLayer(i);
             }
             this.refreshImageLayer(selected_layer_index);
         }
