@@ -626,8 +626,8 @@ namespace MlsDistort
                 }
             }
 
-            // The j loop runs its body once per region member with identical work, so each
-            // region's averaging is applied _length times.
+            // The j loop runs its body once per region member with identical work; each pass
+            // starts again from the original weights, so it gives the same averages.
             for (int i = 0; i < _regions.GetLength(0); i++)
             {
                 for (int j = 0; j < _regions[i].GetLength(0); j++)
@@ -637,13 +637,12 @@ namespace MlsDistort
                     {
                         for (int m = 0; m < _length; m++)
                         {
+                            _out[k, _regions[i][m]] = _weights[k, _regions[i][m]];
                             for (int n = 0; n < _length; n++)
                             {
                                 if (m != n)
                                 {
-                                    // _out is read back while it is being updated: columns
-                                    // averaged earlier in m feed into later sums via _out, but the
-                                    // n terms come from the untouched _weights.
+                                    // All terms come from the untouched _weights.
                                     _out[k, _regions[i][m]] += _weights[k, _regions[i][n]];
                                 }
                             }

@@ -77,6 +77,17 @@ namespace PhotoDistorter.Tests
                 Assert.True(Difference(grids[0], grids[2]) > 5);
                 Assert.True(Difference(grids[1], grids[2]) > 5);
             }
+
+            // an inflexible region gives its grid columns the mean of their weights
+            double[,] raster = { { 0, 100, 200 }, { 0, 50, 0 } }, points = { { 10, 150, 90 }, { 20, 30, 80 } };
+            MlsDistort.MLS_Struct plain = MlsDistort.MLSDistort.preComputeMLSRigid(raster, points);
+            MlsDistort.MLS_Struct region = MlsDistort.MLSDistort.preComputeMLSRigid(raster, points, new[] { new[] { 0, 1 } });
+            for (int k = 0; k < 3; k++)
+            {
+                Assert.Equal((plain.w[k, 0] + plain.w[k, 1]) / 2, region.w[k, 0]);
+                Assert.Equal((plain.w[k, 0] + plain.w[k, 1]) / 2, region.w[k, 1]);
+                Assert.Equal(plain.w[k, 2], region.w[k, 2]);
+            }
         }
 
         [Fact]
