@@ -47,8 +47,10 @@ namespace BeierNeelyDeform
                         temp_sum.Y += (_points_destination.ElementAt(i).Y - _points_current.ElementAt(i).Y) * weight;
                     }
 
-                    // With no control points, nenner stays 0 and the quotient is NaN. The result
+                    // With no control points, nenner stays 0 and nothing is added. The result
                     // is added, so the destination should start out equal to the source.
+                    if (nenner == 0)
+                        continue;
                     _grid_destination[x,y].X +=  temp_sum.X/nenner ;
                     _grid_destination[x,y].Y +=  temp_sum.Y/nenner ;
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -130,6 +131,11 @@ namespace PhotoDistorter.Tests
                 Assert.Equal(5, layer.beier_neely_parameter.iterations);
                 Assert.Equal(50, layer.beier_neely_parameter.a);
                 Assert.False(Folded(layer.image_mesh.grid));
+
+                // with no points the deform adds nothing
+                VecF2D[,] grid = Copy(layer.image_mesh.grid), moved = Copy(grid);
+                BeierNeelyDeform.BeierNeelyDistort.applyBeierNeelyDistort(ref grid, ref moved, new LinkedList<VecF2D>(), new LinkedList<VecF2D>(), 50, 1);
+                Assert.Equal(0, Difference(grid, moved));
             }
         }
 
