@@ -334,11 +334,11 @@ namespace PhotoDistorter
 
         private void lenses_listBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // The profile is found by matching its displayed name, so when two profiles share a
-            // name the first one in the list always wins.
+            // The list holds the profiles in order, so the selected index finds the profile even
+            // when two profiles share a name.
             for (int i = 0; i < lenses.Count; i++)
             {
-                if (((Lens)lenses[i]).name == (string)lenses_listBox.SelectedItem)
+                if (i == lenses_listBox.SelectedIndex)
                 {
                     current_lens = (Lens)lenses[i];
                     mainform.applyChange();
@@ -461,11 +461,10 @@ namespace PhotoDistorter
                 double l4 = current_lens.lens4 * 1000;
 
                 // A value outside the trackbar range of -5000..2000 (so below -5.0 or above 2.0
-                // once scaled) makes the Value setter throw; the empty catch then leaves this and
-                // any later trackbars at their previous positions.
-                lens2_trackbar.Value = (int)l2;
-                lens3_trackbar.Value = (int)l3;
-                lens4_trackbar.Value = (int)l4;
+                // once scaled) is set at the nearest end of the range.
+                lens2_trackbar.Value = Math.Max(lens2_trackbar.Minimum, Math.Min(lens2_trackbar.Maximum, (int)l2));
+                lens3_trackbar.Value = Math.Max(lens3_trackbar.Minimum, Math.Min(lens3_trackbar.Maximum, (int)l3));
+                lens4_trackbar.Value = Math.Max(lens4_trackbar.Minimum, Math.Min(lens4_trackbar.Maximum, (int)l4));
             }
             catch (Exception) { }
         }

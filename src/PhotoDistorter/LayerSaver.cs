@@ -148,128 +148,140 @@ namespace PhotoDistorter
 
 			// keep the old view
 			GL.PushAttrib(AttribMask.ViewportBit);
-			
-			//------------------------------------------
-			//-------- calc Tiles
-			int x_ausgabe = _x_max - _x_min;
-			int y_ausgabe = _y_max - _y_min;
-
-			int tile_width = MaxTextureSize; 
-			int tile_height = MaxTextureSize;
-
-			
-			int xshift = _x_min;
-			int yshift = _y_min;
-
-			// generate Bitmap to save as File
-			Bitmap b = new Bitmap(x_ausgabe, y_ausgabe, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-			Graphics g = Graphics.FromImage(b);
-
-			// image is made of tiles of size up to 1024x1024
-			int ausgabe_x_tile_count = x_ausgabe / MaxTextureSize; // how many tiles full 1024x1024 needed
-			int ausgabe_y_tile_count = y_ausgabe / MaxTextureSize; // how many tiles full 1024x1024 needed
-
-			int ausgabe_x_lastwidth = x_ausgabe % MaxTextureSize; // width in pixels of the last vertical tile
-			int ausgabe_y_lastheight = y_ausgabe % MaxTextureSize; // height in pixels of the last horizontal tile
-			// I add +1 even if no partial tile is needed, because of ceiling of division for full tiles
-			for (int ausgabe_x_i = 0; ausgabe_x_i < ausgabe_x_tile_count+1; ausgabe_x_i++) // go through x axis of ausgabe
+			try
 			{
-				for (int ausgabe_y_i = 0; ausgabe_y_i < ausgabe_y_tile_count+1; ausgabe_y_i++) // go through y axis of ausgabe
+			
+				//------------------------------------------
+				//-------- calc Tiles
+				int x_ausgabe = _x_max - _x_min;
+				int y_ausgabe = _y_max - _y_min;
+
+				int tile_width = MaxTextureSize; 
+				int tile_height = MaxTextureSize;
+
+			
+				int xshift = _x_min;
+				int yshift = _y_min;
+
+				// generate Bitmap to save as File
+				Bitmap b = new Bitmap(x_ausgabe, y_ausgabe, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+				Graphics g = Graphics.FromImage(b);
+
+				// image is made of tiles of size up to 1024x1024
+				int ausgabe_x_tile_count = x_ausgabe / MaxTextureSize; // how many tiles full 1024x1024 needed
+				int ausgabe_y_tile_count = y_ausgabe / MaxTextureSize; // how many tiles full 1024x1024 needed
+
+				int ausgabe_x_lastwidth = x_ausgabe % MaxTextureSize; // width in pixels of the last vertical tile
+				int ausgabe_y_lastheight = y_ausgabe % MaxTextureSize; // height in pixels of the last horizontal tile
+				// I add +1 even if no partial tile is needed, because of ceiling of division for full tiles
+				for (int ausgabe_x_i = 0; ausgabe_x_i < ausgabe_x_tile_count+1; ausgabe_x_i++) // go through x axis of ausgabe
 				{
-					// determine Tile width
-					if (ausgabe_x_i < ausgabe_x_tile_count) tile_width = MaxTextureSize;
-					else tile_width = ausgabe_x_lastwidth;
+					for (int ausgabe_y_i = 0; ausgabe_y_i < ausgabe_y_tile_count+1; ausgabe_y_i++) // go through y axis of ausgabe
+					{
+						// determine Tile width
+						if (ausgabe_x_i < ausgabe_x_tile_count) tile_width = MaxTextureSize;
+						else tile_width = ausgabe_x_lastwidth;
 
-					if (ausgabe_y_i < ausgabe_y_tile_count) tile_height = MaxTextureSize;
-					else tile_height = ausgabe_y_lastheight;
+						if (ausgabe_y_i < ausgabe_y_tile_count) tile_height = MaxTextureSize;
+						else tile_height = ausgabe_y_lastheight;
 
-					// no partial tile left over
-					if (tile_width == 0 || tile_height == 0) continue;
+						// no partial tile left over
+						if (tile_width == 0 || tile_height == 0) continue;
 
-					// The tile's origin in layer coordinates; it becomes the camera position, so
-					// each pass renders a different 1024-pixel window of the same layer.
-					xshift = _x_min + ausgabe_x_i * MaxTextureSize;
-					yshift = _y_min + ausgabe_y_i * MaxTextureSize;
+						// The tile's origin in layer coordinates; it becomes the camera position, so
+						// each pass renders a different 1024-pixel window of the same layer.
+						xshift = _x_min + ausgabe_x_i * MaxTextureSize;
+						yshift = _y_min + ausgabe_y_i * MaxTextureSize;
 
 	
-				// Tile of Size up to 1024x1024 
-				// Rendering into a off Screen Fram Buffer 
-				// ----------------------------------------------------- Rendering Process:
-				// Set the size of the frame buffer
-				// Setup the projection Matrix
-				// Clear the frame buffer
-				// Render Tile
-				// -----------------------------------------------------
-				GL.MatrixMode(MatrixMode.Projection);
-				GL.LoadIdentity();
-				// stretch the Ortho Matrix, render with the higher resolution
-				GL.Ortho(0, tile_width, 0, tile_height, -1, 1);	
-				GL.Viewport(0, 0, tile_width, tile_height);
-				// clear the frame buffer
-				GL.ClearColor(Color.Transparent);
-				GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
-                #region Viewport Display Info für die Anzeige des Bildes
-                // Viewport Display Info für die Anzeige des Bildes
+					// Tile of Size up to 1024x1024 
+					// Rendering into a off Screen Fram Buffer 
+					// ----------------------------------------------------- Rendering Process:
+					// Set the size of the frame buffer
+					// Setup the projection Matrix
+					// Clear the frame buffer
+					// Render Tile
+					// -----------------------------------------------------
+					GL.MatrixMode(MatrixMode.Projection);
+					GL.LoadIdentity();
+					// stretch the Ortho Matrix, render with the higher resolution
+					GL.Ortho(0, tile_width, 0, tile_height, -1, 1);	
+					GL.Viewport(0, 0, tile_width, tile_height);
+					// clear the frame buffer
+					GL.ClearColor(Color.Transparent);
+					GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
+	                #region Viewport Display Info für die Anzeige des Bildes
+	                // Viewport Display Info für die Anzeige des Bildes
 
-                Viewport_Display_Info viewport = default(Viewport_Display_Info);
-                viewport.camera_position = new VecF2D(xshift, yshift);
-                viewport.viewport_size = new VecF2D(tile_width, tile_height);
-                // Zoom must stay exactly 1 so one layer unit maps to one output pixel and adjacent
-                // tiles meet without gaps or overlap.
-                viewport.zoom_factor = 1.0f; // no zoom avoids rounding errors: xshift and yshift need to be integer
-                #endregion
+	                Viewport_Display_Info viewport = default(Viewport_Display_Info);
+	                viewport.camera_position = new VecF2D(xshift, yshift);
+	                viewport.viewport_size = new VecF2D(tile_width, tile_height);
+	                // Zoom must stay exactly 1 so one layer unit maps to one output pixel and adjacent
+	                // tiles meet without gaps or overlap.
+	                viewport.zoom_factor = 1.0f; // no zoom avoids rounding errors: xshift and yshift need to be integer
+	                #endregion
 
-				GL.UseProgram(_shader_program);
-				GL.Uniform1(GL.GetUniformLocation(_shader_program, "aktiv"), 1);
-				GL.Uniform1(GL.GetUniformLocation(_shader_program, "selected"), -1); // nothing is selected
+					GL.UseProgram(_shader_program);
+					GL.Uniform1(GL.GetUniformLocation(_shader_program, "aktiv"), 1);
+					GL.Uniform1(GL.GetUniformLocation(_shader_program, "selected"), -1); // nothing is selected
 
-				// - temporary store of alpha
-				// - change alpha
-				// - restore alpha
-				float temp_alpha = _image_layer.alpha;
-				_image_layer.alpha = 1.0f;
-					// draw the Image and its lines into the FBO
-					_image_layer.renderImageLayer(_shader_program, viewport, false, spline_smooth_faktor);
-				_image_layer.alpha = temp_alpha;
-				// draw the FBO as Bitmap
-				Bitmap bmp = new Bitmap(tile_width, tile_height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-				BitmapData bdt = bmp.LockBits(new System.Drawing.Rectangle(0, 0, tile_width, tile_height), ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-				int stride = bdt.Stride;
-				IntPtr ptr = bdt.Scan0;
-				// Bgra with unsigned bytes matches the memory layout of Format32bppArgb, so the
-				// pixels land directly in the locked bitmap; the read size must equal the locked
-				// rectangle.
-				GL.ReadPixels(0, 0, bmp.Width, bmp.Height, OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte, ptr);
-				bmp.UnlockBits(bdt);
-				// der Dmapf ist auf dem Kopf und spiegelverkehrt. deswegen drehen/spiegeln.
-				bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
-				Graphics g_new = Graphics.FromImage(b);
+					// - temporary store of alpha
+					// - change alpha
+					// - restore alpha
+					float temp_alpha = _image_layer.alpha;
+					_image_layer.alpha = 1.0f;
+						// draw the Image and its lines into the FBO
+						_image_layer.renderImageLayer(_shader_program, viewport, false, spline_smooth_faktor);
+					_image_layer.alpha = temp_alpha;
+					// draw the FBO as Bitmap
+					Bitmap bmp = new Bitmap(tile_width, tile_height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+					BitmapData bdt = bmp.LockBits(new System.Drawing.Rectangle(0, 0, tile_width, tile_height), ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+					int stride = bdt.Stride;
+					IntPtr ptr = bdt.Scan0;
+					// Bgra with unsigned bytes matches the memory layout of Format32bppArgb, so the
+					// pixels land directly in the locked bitmap; the read size must equal the locked
+					// rectangle.
+					GL.ReadPixels(0, 0, bmp.Width, bmp.Height, OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte, ptr);
+					bmp.UnlockBits(bdt);
+					// der Dmapf ist auf dem Kopf und spiegelverkehrt. deswegen drehen/spiegeln.
+					bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
+					Graphics g_new = Graphics.FromImage(b);
 
-				RectangleF temp = new RectangleF(0, 0, bmp.Width, bmp.Height );
-				// GL rows start at the bottom, so tile row 0 belongs at the bottom of the output
-				// bitmap. Example: output height 2500, first row tile 1024 high lands at y = 2500
-				// - 1024 - 0 = 1476; the partial 452 row lands at y = 2500 - 452 - 2048 = 0.
-				RectangleF reg_dest = new RectangleF(ausgabe_x_i * MaxTextureSize, y_ausgabe-tile_height-ausgabe_y_i * MaxTextureSize, bmp.Width, bmp.Height);
-				// bitmap in main bitmap zeichnen:
-				g.DrawImage(bmp, reg_dest, temp, GraphicsUnit.Pixel);
+					RectangleF temp = new RectangleF(0, 0, bmp.Width, bmp.Height );
+					// GL rows start at the bottom, so tile row 0 belongs at the bottom of the output
+					// bitmap. Example: output height 2500, first row tile 1024 high lands at y = 2500
+					// - 1024 - 0 = 1476; the partial 452 row lands at y = 2500 - 452 - 2048 = 0.
+					RectangleF reg_dest = new RectangleF(ausgabe_x_i * MaxTextureSize, y_ausgabe-tile_height-ausgabe_y_i * MaxTextureSize, bmp.Width, bmp.Height);
+					// bitmap in main bitmap zeichnen:
+					g.DrawImage(bmp, reg_dest, temp, GraphicsUnit.Pixel);
+					g_new.Dispose();
+					bmp.Dispose();
+					}
 				}
+				// copy exif data from original file, where GDI+ can (Mono's libgdiplus refuses every item)
+				for (int i = 0; i < _image_layer.bitmap.PropertyItems.Count(); i++)
+					try { b.SetPropertyItem(_image_layer.bitmap.PropertyItems[i]); } catch (NotSupportedException) { }
+				// The extension is appended here; save_path is expected without one. An unlisted
+				// format string saves nothing.
+				if (_save_file_format == "png") b.Save(save_path + ".png", ImageFormat.Png);
+				else if (_save_file_format == "tiff") b.Save(save_path + ".tiff", ImageFormat.Tiff);
+				else if (_save_file_format == "jpg") b.Save(save_path + ".jpg", ImageFormat.Jpeg);
+				g.Dispose();
+				b.Dispose();
 			}
-			// copy exif data from original file, where GDI+ can (Mono's libgdiplus refuses every item)
-			for (int i = 0; i < _image_layer.bitmap.PropertyItems.Count(); i++)
-				try { b.SetPropertyItem(_image_layer.bitmap.PropertyItems[i]); } catch (NotSupportedException) { }
-			// The extension is appended here; save_path is expected without one. An unlisted
-			// format string saves nothing.
-			if (_save_file_format == "png") b.Save(save_path + ".png", ImageFormat.Png);
-			else if (_save_file_format == "tiff") b.Save(save_path + ".tiff", ImageFormat.Tiff);
-			else if (_save_file_format == "jpg") b.Save(save_path + ".jpg", ImageFormat.Jpeg);
+			finally
+			{
+				// get old Viewport back
+				GL.PopAttrib();
 
-			// get old Viewport back
-			GL.PopAttrib();
-
-			// unbind frame buffer
-			GL.Ext.BindFramebuffer(FramebufferTarget.FramebufferExt, 0);
-			GL.ClearColor(Color.Red);
-			GL.Enable(EnableCap.Texture2D);
+				// unbind frame buffer, then free it and its two textures
+				GL.Ext.BindFramebuffer(FramebufferTarget.FramebufferExt, 0);
+				GL.Ext.DeleteFramebuffers(1, ref FBOHandle);
+				GL.DeleteTextures(1, ref ColorTexture);
+				GL.DeleteTextures(1, ref DepthTexture);
+				GL.ClearColor(Color.Red);
+				GL.Enable(EnableCap.Texture2D);
+			}
 		}
 		#endregion
 	}

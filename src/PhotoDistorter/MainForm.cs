@@ -1214,7 +1214,7 @@ namespace PhotoDistorter
                     int target_spec = -1;
                     if (min_dist > 0)
                     {
-                        if (closest_dist_index == 0)
+                        if (closest_dist_index < selected_index)
                         {
                             target_spec = closest_dist_index;
                         }
@@ -1229,9 +1229,9 @@ namespace PhotoDistorter
                     }
                     else
                     {
-                        if (closest_dist_index == this.image_layers.Count - 1)
+                        if (closest_dist_index > selected_index)
                         {
-                            target_spec = this.image_layers.Count - 2;
+                            target_spec = closest_dist_index - 1;
                         }
                         else
                         {
@@ -1272,8 +1272,8 @@ namespace PhotoDistorter
         }
 
         /// <summary>
-        /// Disposes and removes the layer, then selects the first remaining layer, or null when
-        /// none are left. All thumbnail buttons are disposed and rebuilt.
+        /// Disposes and removes the layer, then selects the first remaining layer, or a placeholder
+        /// layer when none are left. All thumbnail buttons are disposed and rebuilt.
         /// </summary>
         public void deleteImageLayer(int _layer_index)
         {
@@ -1287,7 +1287,7 @@ namespace PhotoDistorter
             }
             else
             {
-                this.selected_image_layer = null;
+                this.selected_image_layer = new ImageLayer();
             }
 
 
@@ -2015,8 +2015,9 @@ namespace PhotoDistorter
         }
 
         /// <summary>
-        /// Clears loaded so nothing renders or handles keys while the dialog and the load run. On
-        /// cancel the previous state is restored.
+        /// Clears loaded so nothing renders or handles keys while the dialog and the load run.
+        /// Afterwards, also on cancel or when no layer could be loaded, the previous state is
+        /// restored.
         /// </summary>
         public void loadProjectDialog(){
             bool backup_loaded = this.loaded;
@@ -2027,7 +2028,14 @@ namespace PhotoDistorter
             openFile.DefaultExt = ".dist";
             if (this.openFile.ShowDialog() == DialogResult.OK)
             {
-                this.loadProject(this.openFile.FileName);
+                try
+                {
+                    this.loadProject(this.openFile.FileName);
+                }
+                finally
+                {
+                    this.loaded = backup_loaded;
+                }
             }
             else
             {
@@ -2053,7 +2061,7 @@ namespace PhotoDistorter
                 this.thumnail_layer_button_list.RemoveFirst();
                 this.total_images_loaded--;
             }
-            this.selected_image_layer = null;
+            this.selected_image_layer = new ImageLayer();
 
             this.total_images_loaded = 0;
 
@@ -2067,8 +2075,15 @@ namespace PhotoDistorter
 
             XmlSerializer xs = new XmlSerializer(typeof(ProjectData));
             TextReader file_stream = new StreamReader(load_path);
-            ProjectData project_data = (ProjectData)xs.Deserialize(file_stream);
-            file_stream.Close();
+            ProjectData project_data;
+            try
+            {
+                project_data = (ProjectData)xs.Deserialize(file_stream);
+            }
+            finally
+            {
+                file_stream.Close();
+            }
 
 
 
@@ -2267,9 +2282,8 @@ namespace PhotoDistorter
                 this.Cursor = Cursors.WaitCursor;
 
 
-                // Removes the last four characters, the dot plus a three-letter extension, to get
-                // the base name for path_n.
-                string save_file_name = saveFile.FileName.Substring(0, saveFile.FileName.Length - 4);
+                // Removes the extension with its dot to get the base name for path_n.
+                string save_file_name = Path.ChangeExtension(saveFile.FileName, null);
                 int selected_filter_index = saveFile.FilterIndex;
 
                 // FilterIndex counts from 1 in the order of the Filter string. Unknown indices

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using OpenTK.Graphics.OpenGL;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -95,6 +96,16 @@ namespace PhotoDistorter.Tests
                 string message = Gui.AnswerMessageBox(() => form.loadProject(dist));
                 Assert.Contains("/no/such/image.png", message);
                 Assert.Empty(Gui.Layers(form));
+
+                // after such a load through the menu, or one of a file that is no project, the
+                // view draws what is loaded next
+                Gui.AnswerMessageBox(() => Gui.AnswerFileDialog(form, () => Gui.Click(form, "loadProjectToolStripMenuItem_Click"), dist));
+                form.loadNewImageTexture(Gui.Picture());
+                Assert.Equal(Color.Red.ToArgb(), Gui.Pixel(Gui.Shot(form), 50, 50).ToArgb());
+                File.WriteAllText(dist, "no project");
+                Assert.Throws<InvalidOperationException>(() => Gui.AnswerFileDialog(form, () => Gui.Click(form, "loadProjectToolStripMenuItem_Click"), dist));
+                form.loadNewImageTexture(Gui.Picture());
+                Assert.Equal(Color.Red.ToArgb(), Gui.Pixel(Gui.Shot(form), 50, 50).ToArgb());
             }
         }
 
@@ -106,7 +117,15 @@ namespace PhotoDistorter.Tests
             {
                 form.loadNewImageTexture(Gui.Picture(200, 100));
                 form.loadNewImageTexture(Gui.Picture(100, 300));
+                Func<int> gl_objects = () => Enumerable.Range(1, 100).Count(i => GL.IsTexture(i) || GL.Ext.IsFramebuffer(i));
+                int before = gl_objects();
                 Gui.AnswerFileDialog(form, () => Gui.Click(form, "exportAsImageSequenzeToolStripMenuItem_Click"), name + ".png");
+                Assert.Equal(before, gl_objects());
+
+                // a save that fails leaves the screen's framebuffer and viewport bound
+                Assert.ThrowsAny<Exception>(() => Gui.Call(form, "exportImageSequence", "/no/such/folder/x", "png"));
+                Assert.Equal(0, GL.GetInteger(GetPName.FramebufferBinding));
+                Assert.Equal(0, GL.GetInteger(GetPName.AttribStackDepth));
             }
             using (Bitmap first = new Bitmap(name + "_0.png"), second = new Bitmap(name + "_1.png"))
             {

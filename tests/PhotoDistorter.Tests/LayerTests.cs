@@ -149,6 +149,28 @@ namespace PhotoDistorter.Tests
                 Assert.Equal("delete layer", question);
                 Assert.Equal(new[] { second }, Gui.Layers(form));
                 Assert.Single(Gui.Thumbnails(form));
+
+                // with the last layer deleted the controls still work
+                Gui.AnswerMessageBox(() =>
+                    Gui.Call(form, "thumbButtonMouseUp", Gui.Thumbnails(form)[0], new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0)), "Yes");
+                Assert.Empty(Gui.Layers(form));
+                Gui.Click(form, "transparency_bar_Scroll");
+                Gui.Click(form, "invert_button_Click");
+
+                // dropped just below a thumbnail above it, or just above one below it, a layer
+                // lands right after or before that one (thumbnails lie 105 px apart)
+                ImageLayer[] l = Enumerable.Range(0, 4).Select(i => { form.loadNewImageTexture(Gui.Picture()); return form.selected_image_layer; }).Reverse().ToArray();
+                void DragThumbnail(int index, int dy)
+                {
+                    Button b = Gui.Thumbnails(form)[index];
+                    Gui.Call(form, "thumbButtonMouseDown", b, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+                    Gui.Call(form, "thumbButtonMouseMove", b, new MouseEventArgs(MouseButtons.Left, 1, 10, 10 + dy, 0));
+                    Gui.Call(form, "thumbButtonMouseUp", b, new MouseEventArgs(MouseButtons.Left, 1, 10, 10 + dy, 0));
+                }
+                DragThumbnail(3, -200);
+                Assert.Equal(new[] { l[0], l[1], l[3], l[2] }, Gui.Layers(form));
+                DragThumbnail(0, 195);
+                Assert.Equal(new[] { l[1], l[0], l[3], l[2] }, Gui.Layers(form));
             }
         }
 
