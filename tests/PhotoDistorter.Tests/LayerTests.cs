@@ -137,11 +137,16 @@ namespace PhotoDistorter.Tests
                 Assert.Same(first, form.selected_image_layer);
                 Assert.Equal(30, form.transparency_bar.Value);
 
+                void DragThumbnail(int index, int dy)
+                {
+                    Button b = Gui.Thumbnails(form)[index];
+                    Gui.Call(form, "thumbButtonMouseDown", b, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+                    Gui.Call(form, "thumbButtonMouseMove", b, new MouseEventArgs(MouseButtons.Left, 1, 10, 10 + dy, 0));
+                    Gui.Call(form, "thumbButtonMouseUp", b, new MouseEventArgs(MouseButtons.Left, 1, 10, 10 + dy, 0));
+                }
+
                 // drag the top thumbnail below the other one
-                Button top = Gui.Thumbnails(form)[0];
-                Gui.Call(form, "thumbButtonMouseDown", top, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
-                Gui.Call(form, "thumbButtonMouseMove", top, new MouseEventArgs(MouseButtons.Left, 1, 10, 130, 0));
-                Gui.Call(form, "thumbButtonMouseUp", top, new MouseEventArgs(MouseButtons.Left, 1, 10, 130, 0));
+                DragThumbnail(0, 120);
                 Assert.Equal(new[] { first, second }, Gui.Layers(form));
 
                 string question = Gui.AnswerMessageBox(() =>
@@ -160,13 +165,6 @@ namespace PhotoDistorter.Tests
                 // dropped just below a thumbnail above it, or just above one below it, a layer
                 // lands right after or before that one (thumbnails lie 105 px apart)
                 ImageLayer[] l = Enumerable.Range(0, 4).Select(i => { form.loadNewImageTexture(Gui.Picture()); return form.selected_image_layer; }).Reverse().ToArray();
-                void DragThumbnail(int index, int dy)
-                {
-                    Button b = Gui.Thumbnails(form)[index];
-                    Gui.Call(form, "thumbButtonMouseDown", b, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
-                    Gui.Call(form, "thumbButtonMouseMove", b, new MouseEventArgs(MouseButtons.Left, 1, 10, 10 + dy, 0));
-                    Gui.Call(form, "thumbButtonMouseUp", b, new MouseEventArgs(MouseButtons.Left, 1, 10, 10 + dy, 0));
-                }
                 DragThumbnail(3, -200);
                 Assert.Equal(new[] { l[0], l[1], l[3], l[2] }, Gui.Layers(form));
                 DragThumbnail(0, 195);
