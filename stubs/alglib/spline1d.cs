@@ -1,5 +1,5 @@
 // Stand-in for ALGLIB's spline1d (no registry serves ALGLIB): only the members that ImageMesh and
-// Spiletest call, handing the work to MathNet.Numerics' CubicSpline.
+// SplineTest call, handing the work to MathNet.Numerics' CubicSpline.
 using System.Linq;
 using MathNet.Numerics.Interpolation;
 

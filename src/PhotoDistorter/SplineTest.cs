@@ -2,9 +2,9 @@ using System.Drawing;
 using OpenTK.Graphics.OpenGL;
 namespace PhotoDistorter
 {
-	class spiletest
+	class SplineTest
 	{
-		public spiletest()
+		public SplineTest()
 		{
 			//--------------------------------------------
 			//------------ spline1d begin
