@@ -17,8 +17,8 @@ namespace PhotoDistorter
         Label lens_name_label;
 
         TrackBar lens2_trackbar;
-        Label lens2_lable;
-        Label lens4_lable;
+        Label lens2_label;
+        Label lens4_label;
         TrackBar lens4_trackbar;
 
         ListBox lenses_listBox = null;
@@ -35,7 +35,7 @@ namespace PhotoDistorter
         TextBox lens3_text;
 
         TrackBar lens3_trackbar;
-        Label lens3_lable;
+        Label lens3_label;
 
         public ControlForm_LensSettings(MainForm _mainform, ref ArrayList _lenses)
         {
@@ -69,8 +69,8 @@ namespace PhotoDistorter
             this.close_button = new System.Windows.Forms.Button();
             this.lens_name_label = new System.Windows.Forms.Label();
             this.lens2_trackbar = new System.Windows.Forms.TrackBar();
-            this.lens2_lable = new System.Windows.Forms.Label();
-            this.lens4_lable = new System.Windows.Forms.Label();
+            this.lens2_label = new System.Windows.Forms.Label();
+            this.lens4_label = new System.Windows.Forms.Label();
             this.lens4_trackbar = new System.Windows.Forms.TrackBar();
             this.lenses_listBox = new System.Windows.Forms.ListBox();
             this.lens_name_text = new System.Windows.Forms.TextBox();
@@ -78,7 +78,7 @@ namespace PhotoDistorter
             this.apply_button = new System.Windows.Forms.Button();
             this.lens3_text = new System.Windows.Forms.TextBox();
             this.lens3_trackbar = new System.Windows.Forms.TrackBar();
-            this.lens3_lable = new System.Windows.Forms.Label();
+            this.lens3_label = new System.Windows.Forms.Label();
             ((System.ComponentModel.ISupportInitialize)(this.lens2_trackbar)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.lens4_trackbar)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.lens3_trackbar)).BeginInit();
@@ -140,23 +140,23 @@ namespace PhotoDistorter
             this.lens2_trackbar.TabIndex = 21;
             this.lens2_trackbar.Scroll += new System.EventHandler(this.lens2_trackbar_Scroll);
             // 
-            // lens2_lable
+            // lens2_label
             // 
-            this.lens2_lable.AutoSize = true;
-            this.lens2_lable.Location = new System.Drawing.Point(5, 116);
-            this.lens2_lable.Name = "lens2_lable";
-            this.lens2_lable.Size = new System.Drawing.Size(41, 13);
-            this.lens2_lable.TabIndex = 23;
-            this.lens2_lable.Text = "lens ^2";
+            this.lens2_label.AutoSize = true;
+            this.lens2_label.Location = new System.Drawing.Point(5, 116);
+            this.lens2_label.Name = "lens2_label";
+            this.lens2_label.Size = new System.Drawing.Size(41, 13);
+            this.lens2_label.TabIndex = 23;
+            this.lens2_label.Text = "lens ^2";
             // 
-            // lens4_lable
+            // lens4_label
             // 
-            this.lens4_lable.AutoSize = true;
-            this.lens4_lable.Location = new System.Drawing.Point(5, 218);
-            this.lens4_lable.Name = "lens4_lable";
-            this.lens4_lable.Size = new System.Drawing.Size(41, 13);
-            this.lens4_lable.TabIndex = 24;
-            this.lens4_lable.Text = "lens ^4";
+            this.lens4_label.AutoSize = true;
+            this.lens4_label.Location = new System.Drawing.Point(5, 218);
+            this.lens4_label.Name = "lens4_label";
+            this.lens4_label.Size = new System.Drawing.Size(41, 13);
+            this.lens4_label.TabIndex = 24;
+            this.lens4_label.Text = "lens ^4";
             // 
             // lens4_trackbar
             // 
@@ -225,19 +225,19 @@ namespace PhotoDistorter
             this.lens3_trackbar.TabIndex = 30;
             this.lens3_trackbar.Scroll += new System.EventHandler(this.lens3_trackbar_Scroll);
             // 
-            // lens3_lable
+            // lens3_label
             // 
-            this.lens3_lable.AutoSize = true;
-            this.lens3_lable.Location = new System.Drawing.Point(5, 167);
-            this.lens3_lable.Name = "lens3_lable";
-            this.lens3_lable.Size = new System.Drawing.Size(38, 13);
-            this.lens3_lable.TabIndex = 31;
-            this.lens3_lable.Text = "lens^3";
+            this.lens3_label.AutoSize = true;
+            this.lens3_label.Location = new System.Drawing.Point(5, 167);
+            this.lens3_label.Name = "lens3_label";
+            this.lens3_label.Size = new System.Drawing.Size(38, 13);
+            this.lens3_label.TabIndex = 31;
+            this.lens3_label.Text = "lens^3";
             // 
             // ControlForm_LensSettings
             // 
             this.ClientSize = new System.Drawing.Size(499, 332);
-            this.Controls.Add(this.lens3_lable);
+            this.Controls.Add(this.lens3_label);
             this.Controls.Add(this.lens3_trackbar);
             this.Controls.Add(this.lens3_text);
             this.Controls.Add(this.apply_button);
@@ -249,9 +249,9 @@ namespace PhotoDistorter
             this.Controls.Add(this.lens4_text);
             this.Controls.Add(this.lens2_trackbar);
             this.Controls.Add(this.lens2_text);
-            this.Controls.Add(this.lens2_lable);
+            this.Controls.Add(this.lens2_label);
             this.Controls.Add(this.save_lens_button);
-            this.Controls.Add(this.lens4_lable);
+            this.Controls.Add(this.lens4_label);
             this.Controls.Add(this.lens4_trackbar);
             this.Name = "ControlForm_LensSettings";
             this.Load += new System.EventHandler(this.CreateLensForm_Load);

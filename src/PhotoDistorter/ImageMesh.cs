@@ -29,7 +29,7 @@ namespace PhotoDistorter
         /// </summary>
         public VecF2D[,] grid;
         /// <summary>
-        /// Sized grid_dim times smooth_fakor in each direction. viewport_transformed_smooth_grid
+        /// Sized grid_dim times smooth_faktor in each direction. viewport_transformed_smooth_grid
         /// always has the same shape and holds the screen-space version.
         /// </summary>
         public VecF2D[,] smooth_grid;
@@ -38,7 +38,7 @@ namespace PhotoDistorter
         /// The factor the smooth arrays are currently sized for. The draw methods compare it with
         /// the requested factor to decide whether to reallocate.
         /// </summary>
-        public int smooth_fakor;
+        public int smooth_faktor;
         /// <summary>
         /// Fraction of the image covered by one control cell, e.g. 5 columns give 1/(5-1) = 0.25.
         /// </summary>
@@ -69,7 +69,7 @@ namespace PhotoDistorter
             smooth_grid = new VecF2D[grid_dim.X, grid_dim.Y];
             viewport_transformed_smooth_grid = new VecF2D[grid_dim.X, grid_dim.Y];
             grid_at_start = new VecF2D[grid_dim.X, grid_dim.Y];
-            smooth_fakor = 1;
+            smooth_faktor = 1;
             
 
             x_step = 1.0f/((float)grid_dim.X-1f);
@@ -123,32 +123,32 @@ namespace PhotoDistorter
         /// <summary>
         /// Draws the layer's texture over the smoothed grid, optionally with red grid lines on top.
         /// </summary>
-        public void drawMesh(Viewport_Display_Info _viewport_display_info, Boolean _render_grid ,int _smooth_fakor)
+        public void drawMesh(Viewport_Display_Info _viewport_display_info, Boolean _render_grid ,int _smooth_faktor)
         {
             GL.BindTexture(TextureTarget.Texture2D, texture);
             
             // A new factor changes the smooth grid size to (grid size * factor) in each direction,
             // so both arrays are rebuilt.
-            if (smooth_fakor != _smooth_fakor)
+            if (smooth_faktor != _smooth_faktor)
             {
-                smooth_fakor = _smooth_fakor;
-                smooth_grid = new VecF2D[grid.GetLength(0) * smooth_fakor, grid.GetLength(1) * smooth_fakor];
-                viewport_transformed_smooth_grid = new VecF2D[grid.GetLength(0) * smooth_fakor, grid.GetLength(1) * smooth_fakor];
+                smooth_faktor = _smooth_faktor;
+                smooth_grid = new VecF2D[grid.GetLength(0) * smooth_faktor, grid.GetLength(1) * smooth_faktor];
+                viewport_transformed_smooth_grid = new VecF2D[grid.GetLength(0) * smooth_faktor, grid.GetLength(1) * smooth_faktor];
 
-                // Every slot is filled, since createSpilneSmoothedGrid only sets coordinates on
+                // Every slot is filled, since createSplineSmoothedGrid only sets coordinates on
                 // existing objects.
-                for (int w = 0; w < grid.GetLength(0) * smooth_fakor; w++)
+                for (int w = 0; w < grid.GetLength(0) * smooth_faktor; w++)
                 {
-                    for (int h = 0; h < grid.GetLength(1) * smooth_fakor; h++)
+                    for (int h = 0; h < grid.GetLength(1) * smooth_faktor; h++)
                     {
                         smooth_grid[w, h] = new VecF2D();
                         viewport_transformed_smooth_grid[w, h] = new VecF2D();
                     }
                 }
-                createSpilneSmoothedGrid(ref grid,ref smooth_grid,_smooth_fakor);
+                createSplineSmoothedGrid(ref grid,ref smooth_grid,_smooth_faktor);
             }
             // Runs on every call so that moved control points show up in the same frame.
-            createSpilneSmoothedGrid(ref grid, ref smooth_grid, _smooth_fakor);
+            createSplineSmoothedGrid(ref grid, ref smooth_grid, _smooth_faktor);
 
             
 
@@ -279,25 +279,25 @@ namespace PhotoDistorter
         /// Same geometry as drawMesh, but each vertex color carries its texture coordinate instead
         /// of sampling the texture.
         /// </summary>
-        public void drawMeshForPicking(Viewport_Display_Info _viewport_display_info, Boolean _render_grid, int _smooth_fakor)
+        public void drawMeshForPicking(Viewport_Display_Info _viewport_display_info, Boolean _render_grid, int _smooth_faktor)
         {
             // Smoothing runs here only when the factor changes. Otherwise the smooth grid from the
             // last drawMesh is used, so it lags behind any grid edit made since then.
-            if (smooth_fakor != _smooth_fakor)
+            if (smooth_faktor != _smooth_faktor)
             {
-                smooth_fakor = _smooth_fakor;
-                smooth_grid = new VecF2D[grid.GetLength(0) * smooth_fakor, grid.GetLength(1) * smooth_fakor];
-                viewport_transformed_smooth_grid = new VecF2D[grid.GetLength(0) * smooth_fakor, grid.GetLength(1) * smooth_fakor];
+                smooth_faktor = _smooth_faktor;
+                smooth_grid = new VecF2D[grid.GetLength(0) * smooth_faktor, grid.GetLength(1) * smooth_faktor];
+                viewport_transformed_smooth_grid = new VecF2D[grid.GetLength(0) * smooth_faktor, grid.GetLength(1) * smooth_faktor];
 
-                for (int w = 0; w < grid.GetLength(0) * smooth_fakor; w++)
+                for (int w = 0; w < grid.GetLength(0) * smooth_faktor; w++)
                 {
-                    for (int h = 0; h < grid.GetLength(1) * smooth_fakor; h++)
+                    for (int h = 0; h < grid.GetLength(1) * smooth_faktor; h++)
                     {
                         smooth_grid[w, h] = new VecF2D();
                         viewport_transformed_smooth_grid[w, h] = new VecF2D();
                     }
                 }
-                createSpilneSmoothedGrid(ref grid, ref smooth_grid, _smooth_fakor);
+                createSplineSmoothedGrid(ref grid, ref smooth_grid, _smooth_faktor);
             }
 
             for (int x = 0; x < smooth_grid.GetLength(0); x++)
@@ -358,7 +358,7 @@ namespace PhotoDistorter
         /// The destination must already be sized (source size * smooth_faktor) in each direction
         /// and hold an object in every slot.
         /// </summary>
-        public void createSpilneSmoothedGrid(ref VecF2D[,] _source_grid ,ref VecF2D[,] _destination_smooth_grid,int smooth_faktor)
+        public void createSplineSmoothedGrid(ref VecF2D[,] _source_grid ,ref VecF2D[,] _destination_smooth_grid,int smooth_faktor)
         {
 
             // Without smoothing the points are copied one to one, so the destination must be at

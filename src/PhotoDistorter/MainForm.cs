@@ -57,7 +57,7 @@ namespace PhotoDistorter
         public System.Windows.Forms.CheckBox checkaffine;
         private System.Windows.Forms.ToolStripMenuItem saveProjectToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem loadProjectToolStripMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem saveAsImageSequenzeToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem exportAsImageSequenceToolStripMenuItem;
         public System.Windows.Forms.NumericUpDown spline_smooth_numericUpDown;
         private System.Windows.Forms.ToolStripMenuItem extrasToolStripMenuItem;
         private System.Windows.Forms.Label spline_smooth_label;
@@ -143,7 +143,7 @@ namespace PhotoDistorter
         /// </summary>
         public bool pre_alignment_on =true;
 
-        LinkedList<Thumbnail_Layer_Button> thumnail_layer_button_list = new LinkedList<Thumbnail_Layer_Button>();
+        LinkedList<Thumbnail_Layer_Button> thumbnail_layer_button_list = new LinkedList<Thumbnail_Layer_Button>();
 
         public float beier_neely_parameter_a = 1;
         public float beier_neely_parameter_b = 1;
@@ -1151,9 +1151,9 @@ namespace PhotoDistorter
         /// </summary>
         public int getThumbnailButtonIndex(Button _button){
             int index=-1;
-            for (int i = 0; i < this.thumnail_layer_button_list.Count; i++)
+            for (int i = 0; i < this.thumbnail_layer_button_list.Count; i++)
             {
-                if (this.thumnail_layer_button_list.ElementAt(i).button.Equals(_button))
+                if (this.thumbnail_layer_button_list.ElementAt(i).button.Equals(_button))
                 {
                     index = i;
                     break;
@@ -1193,15 +1193,15 @@ namespace PhotoDistorter
 
                     int closest_dist_index = -1;
                     int min_dist = int.MaxValue;
-                    for (int i = 0; i < this.thumnail_layer_button_list.Count; i++)
+                    for (int i = 0; i < this.thumbnail_layer_button_list.Count; i++)
                     {
                         if (selected_index != i)
                         {
                             // min_dist keeps its sign. Positive means the dragged button was
                             // dropped below the nearest thumbnail, negative means above.
-                            if ( Math.Abs(new_y - this.thumnail_layer_button_list.ElementAt(i).button.Location.Y) < Math.Abs(min_dist))
+                            if ( Math.Abs(new_y - this.thumbnail_layer_button_list.ElementAt(i).button.Location.Y) < Math.Abs(min_dist))
                             {
-                                min_dist = (new_y - this.thumnail_layer_button_list.ElementAt(i).button.Location.Y);
+                                min_dist = (new_y - this.thumbnail_layer_button_list.ElementAt(i).button.Location.Y);
                                 closest_dist_index = i;
                             }
                         }
@@ -1255,9 +1255,9 @@ namespace PhotoDistorter
                 switch (res)
                 {
                     case DialogResult.Yes:
-                        for (int i = 0; i < this.thumnail_layer_button_list.Count; i++)
+                        for (int i = 0; i < this.thumbnail_layer_button_list.Count; i++)
                         {
-                            if (this.thumnail_layer_button_list.ElementAt(i).button.Equals(((System.Windows.Forms.Button)sender)))
+                            if (this.thumbnail_layer_button_list.ElementAt(i).button.Equals(((System.Windows.Forms.Button)sender)))
                             {
 
                                 this.deleteImageLayer(i);
@@ -1291,12 +1291,12 @@ namespace PhotoDistorter
             }
 
 
-            for (int i = 0; i < this.thumnail_layer_button_list.Count; i++)
+            for (int i = 0; i < this.thumbnail_layer_button_list.Count; i++)
             {
-                this.thumnail_layer_button_list.ElementAt(i).button.Dispose();
+                this.thumbnail_layer_button_list.ElementAt(i).button.Dispose();
 
             }
-            this.thumnail_layer_button_list.Clear();
+            this.thumbnail_layer_button_list.Clear();
 
             this.refreshThumbnailButtons();
         }
@@ -1308,15 +1308,15 @@ namespace PhotoDistorter
         public void thumbButtonClick(object sender, EventArgs e)
         {
 
-            for (int i = 0; i < thumnail_layer_button_list.Count; i++)
+            for (int i = 0; i < thumbnail_layer_button_list.Count; i++)
             {
-                this.thumnail_layer_button_list.ElementAt(i).button.BackColor = System.Drawing.Color.White;
-                if (this.thumnail_layer_button_list.ElementAt(i).button.Equals(((Button)sender)))
+                this.thumbnail_layer_button_list.ElementAt(i).button.BackColor = System.Drawing.Color.White;
+                if (this.thumbnail_layer_button_list.ElementAt(i).button.Equals(((Button)sender)))
                 {
-                    this.selected_image_layer = this.thumnail_layer_button_list.ElementAt(i).image_texture;
+                    this.selected_image_layer = this.thumbnail_layer_button_list.ElementAt(i).image_texture;
                     this.loadLayerSettings(i);
 
-                    this.thumnail_layer_button_list.ElementAt(i).button.BackColor = System.Drawing.Color.GreenYellow;
+                    this.thumbnail_layer_button_list.ElementAt(i).button.BackColor = System.Drawing.Color.GreenYellow;
                     
                 }
             }
@@ -1422,12 +1422,12 @@ namespace PhotoDistorter
         /// </summary>
         public void refreshThumbnailButtons()
         {
-            for (int i = 0; i < this.thumnail_layer_button_list.Count; i++)
+            for (int i = 0; i < this.thumbnail_layer_button_list.Count; i++)
             {
-                this.thumnail_layer_button_list.ElementAt(i).button.Dispose();
+                this.thumbnail_layer_button_list.ElementAt(i).button.Dispose();
 
             }
-            this.thumnail_layer_button_list.Clear();
+            this.thumbnail_layer_button_list.Clear();
 
             for (int i = 0; i < this.image_layers.Count; i++)
             {
@@ -1436,11 +1436,11 @@ namespace PhotoDistorter
                 thumb.image_texture = this.image_layers.ElementAt(i);
 
                 thumb.button = new System.Windows.Forms.Button();
-                Image img=this.image_layers.ElementAt(i).getGetThumbnailImage(80, 80);
+                Image img=this.image_layers.ElementAt(i).getThumbnailImage(80, 80);
                 // The thumbnail image is flipped vertically before it is shown on the button.
                 img.RotateFlip(RotateFlipType.Rotate180FlipX);
                 thumb.button.Image = img;
-                thumb.button.Location = new System.Drawing.Point(25, this.thumnail_layer_button_list.Count() * (5 + 100));
+                thumb.button.Location = new System.Drawing.Point(25, this.thumbnail_layer_button_list.Count() * (5 + 100));
                 thumb.button.Name = "thumb_button" + this.image_layers.ElementAt(i).image_load_path+i;
                 thumb.button.Size = new System.Drawing.Size(100, 100);
                 thumb.button.TabIndex = 2;
@@ -1458,13 +1458,13 @@ namespace PhotoDistorter
                 thumb.button.FlatAppearance.BorderColor = System.Drawing.Color.White;
                 
                 thumb.button.UseVisualStyleBackColor = false;
-                this.thumnail_layer_button_list.AddLast(thumb);
+                this.thumbnail_layer_button_list.AddLast(thumb);
                 this.picture_tabPage.Controls.Add(thumb.button);
-                this.thumnail_layer_button_list.ElementAt(i).button.BackColor = System.Drawing.Color.White;
+                this.thumbnail_layer_button_list.ElementAt(i).button.BackColor = System.Drawing.Color.White;
 
-                if (this.selected_image_layer == this.thumnail_layer_button_list.ElementAt(i).image_texture)
+                if (this.selected_image_layer == this.thumbnail_layer_button_list.ElementAt(i).image_texture)
                 {
-                    this.thumnail_layer_button_list.ElementAt(i).button.BackColor = System.Drawing.Color.GreenYellow;
+                    this.thumbnail_layer_button_list.ElementAt(i).button.BackColor = System.Drawing.Color.GreenYellow;
                 }
 
                 this.picture_controls.SelectedTab = this.picture_tabPage;
@@ -2053,12 +2053,12 @@ namespace PhotoDistorter
             this.Cursor = Cursors.WaitCursor;
 
             //clear image_layers
-            while (this.thumnail_layer_button_list.Count() > 0)
+            while (this.thumbnail_layer_button_list.Count() > 0)
             {
-                this.thumnail_layer_button_list.First().button.Dispose();
-                this.thumnail_layer_button_list.First().image_texture.Dispose();
+                this.thumbnail_layer_button_list.First().button.Dispose();
+                this.thumbnail_layer_button_list.First().image_texture.Dispose();
                 this.image_layers.RemoveFirst();
-                this.thumnail_layer_button_list.RemoveFirst();
+                this.thumbnail_layer_button_list.RemoveFirst();
                 this.total_images_loaded--;
             }
             this.selected_image_layer = new ImageLayer();
@@ -2265,7 +2265,7 @@ namespace PhotoDistorter
             this.Render();
         }
 
-        private void exportAsImageSequenzeToolStripMenuItem_Click(object sender, EventArgs e)
+        private void exportAsImageSequenceToolStripMenuItem_Click(object sender, EventArgs e)
         {
             this.exportAsImageSequence();
         }
@@ -2791,7 +2791,7 @@ namespace PhotoDistorter
             this.loadProjectToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.saveProjectToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
-            this.saveAsImageSequenzeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.exportAsImageSequenceToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
             this.exitToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.extrasToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -2919,7 +2919,7 @@ namespace PhotoDistorter
             this.loadProjectToolStripMenuItem,
             this.saveProjectToolStripMenuItem,
             this.toolStripSeparator2,
-            this.saveAsImageSequenzeToolStripMenuItem,
+            this.exportAsImageSequenceToolStripMenuItem,
             this.toolStripSeparator1,
             this.exitToolStripMenuItem});
             this.fileToolStripMenuItem.Margin = new System.Windows.Forms.Padding(0, 0, 0, 1);
@@ -2953,12 +2953,12 @@ namespace PhotoDistorter
             this.toolStripSeparator2.Name = "toolStripSeparator2";
             this.toolStripSeparator2.Size = new System.Drawing.Size(219, 6);
             // 
-            // saveAsImageSequenzeToolStripMenuItem
+            // exportAsImageSequenceToolStripMenuItem
             // 
-            this.saveAsImageSequenzeToolStripMenuItem.Name = "saveAsImageSequenzeToolStripMenuItem";
-            this.saveAsImageSequenzeToolStripMenuItem.Size = new System.Drawing.Size(222, 22);
-            this.saveAsImageSequenzeToolStripMenuItem.Text = "Export as image sequence... ";
-            this.saveAsImageSequenzeToolStripMenuItem.Click += new System.EventHandler(this.exportAsImageSequenzeToolStripMenuItem_Click);
+            this.exportAsImageSequenceToolStripMenuItem.Name = "exportAsImageSequenceToolStripMenuItem";
+            this.exportAsImageSequenceToolStripMenuItem.Size = new System.Drawing.Size(222, 22);
+            this.exportAsImageSequenceToolStripMenuItem.Text = "Export as image sequence... ";
+            this.exportAsImageSequenceToolStripMenuItem.Click += new System.EventHandler(this.exportAsImageSequenceToolStripMenuItem_Click);
             // 
             // toolStripSeparator1
             // 

@@ -119,7 +119,7 @@ namespace PhotoDistorter.Tests
                 form.loadNewImageTexture(Gui.Picture(100, 300));
                 Func<int> gl_objects = () => Enumerable.Range(1, 100).Count(i => GL.IsTexture(i) || GL.Ext.IsFramebuffer(i));
                 int before = gl_objects();
-                Gui.AnswerFileDialog(form, () => Gui.Click(form, "exportAsImageSequenzeToolStripMenuItem_Click"), name + ".png");
+                Gui.AnswerFileDialog(form, () => Gui.Click(form, "exportAsImageSequenceToolStripMenuItem_Click"), name + ".png");
                 Assert.Equal(before, gl_objects());
 
                 // a save that fails leaves the screen's framebuffer and viewport bound

@@ -170,7 +170,7 @@ namespace PhotoDistorter.Tests
 
         public static Button[] Thumbnails(MainForm form)
         {
-            return Get<LinkedList<Thumbnail_Layer_Button>>(form, "thumnail_layer_button_list").Select(t => t.button).ToArray();
+            return Get<LinkedList<Thumbnail_Layer_Button>>(form, "thumbnail_layer_button_list").Select(t => t.button).ToArray();
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace PhotoDistorter.Tests
                 for (int y = 0; y < dim * 3; y++)
                     smooth[x, y] = new VecF2D();
 
-            mesh.createSpilneSmoothedGrid(ref mesh.grid, ref smooth, 3);
+            mesh.createSplineSmoothedGrid(ref mesh.grid, ref smooth, 3);
 
             int last = dim * 3 - 1;
             Assert.Equal(0, smooth[0, 0].X, 0.001);
