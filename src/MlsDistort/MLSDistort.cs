@@ -15,7 +15,7 @@ namespace MlsDistort
         /// </summary>
         public static MLS_Struct preComputeMLSAffine(double[,] _grid, double[,] _current_points)
         {
-            return MLSDistort.preComputeMLSAffine(_grid, _current_points, null as int[][]);
+            return MLSDistort.preComputeMLSAffine(_grid, _current_points, null);
         }
         /// <summary>
         /// Rows of _grid and _current_points are x (row 0) and y (row 1). Columns are grid vertices
@@ -40,7 +40,7 @@ namespace MlsDistort
                 {
                     weights = setInflexibleRegions(weights, _inflexible_regions);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }
@@ -213,7 +213,7 @@ namespace MlsDistort
 
         public static MLS_Struct preComputeMLSSimilar(double[,] _grid, double[,] _current_points)
         {
-            return MLSDistort.preComputeMLSSimilar(_grid, _current_points, null as int[][]);
+            return MLSDistort.preComputeMLSSimilar(_grid, _current_points, null);
         }
         public static MLS_Struct preComputeMLSSimilar(double[,] _grid, double[,] _current_points, int[][] _inflexible_regions)
         {
@@ -227,7 +227,7 @@ namespace MlsDistort
                 {
                     weights = setInflexibleRegions(weights, _inflexible_regions);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }
@@ -353,7 +353,7 @@ namespace MlsDistort
         }
         public static MLS_Struct preComputeMLSRigid(double[,] _grid, double[,] _current_points)
         {
-            return MLSDistort.preComputeMLSRigid(_grid, _current_points, null as int[][]);
+            return MLSDistort.preComputeMLSRigid(_grid, _current_points, null);
         }
         /// <summary>
         /// Rigid uses the same A_i as similarity without the mu_s division. The scale is removed
@@ -371,7 +371,7 @@ namespace MlsDistort
                 {
                     weights = setInflexibleRegions(weights, _inflexible_regions);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }

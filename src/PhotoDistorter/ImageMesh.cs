@@ -61,7 +61,6 @@ namespace PhotoDistorter
         /// </summary>
         public ImageMesh(int texture_,Point grid_dim_,Point image_dim_)
         {
-            Stopwatch stopwatch = new Stopwatch();
             texture = texture_;
             grid_dim = grid_dim_;
 

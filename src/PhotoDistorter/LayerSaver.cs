@@ -236,7 +236,6 @@ namespace PhotoDistorter
 					// draw the FBO as Bitmap
 					Bitmap bmp = new Bitmap(tile_width, tile_height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 					BitmapData bdt = bmp.LockBits(new System.Drawing.Rectangle(0, 0, tile_width, tile_height), ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-					int stride = bdt.Stride;
 					IntPtr ptr = bdt.Scan0;
 					// Bgra with unsigned bytes matches the memory layout of Format32bppArgb, so the
 					// pixels land directly in the locked bitmap; the read size must equal the locked
@@ -245,8 +244,6 @@ namespace PhotoDistorter
 					bmp.UnlockBits(bdt);
 					// der Dmapf ist auf dem Kopf und spiegelverkehrt. deswegen drehen/spiegeln.
 					bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
-					Graphics g_new = Graphics.FromImage(b);
-
 					RectangleF temp = new RectangleF(0, 0, bmp.Width, bmp.Height );
 					// GL rows start at the bottom, so tile row 0 belongs at the bottom of the output
 					// bitmap. Example: output height 2500, first row tile 1024 high lands at y = 2500
@@ -254,7 +251,6 @@ namespace PhotoDistorter
 					RectangleF reg_dest = new RectangleF(ausgabe_x_i * MaxTextureSize, y_ausgabe-tile_height-ausgabe_y_i * MaxTextureSize, bmp.Width, bmp.Height);
 					// bitmap in main bitmap zeichnen:
 					g.DrawImage(bmp, reg_dest, temp, GraphicsUnit.Pixel);
-					g_new.Dispose();
 					bmp.Dispose();
 					}
 				}

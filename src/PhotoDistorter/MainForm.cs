@@ -423,15 +423,6 @@ namespace PhotoDistorter
         /// </summary>
         private void MouseWheelAction(object sender, MouseEventArgs e)
         {
-            // Flips Y because WinForms measures from the top edge and the GL ortho projection from
-            // the bottom edge.
-            VecF2D mouse_pos = new VecF2D(e.X, this.gl_control.Height - e.Y);
-
-
-            VecF2D zoom_mousepos_before_zoom = new VecF2D();
-            zoom_mousepos_before_zoom.X =(mouse_pos.X);
-            zoom_mousepos_before_zoom.Y =(mouse_pos.Y);
-
             float zoom_factor_old = this.viewport_display_info.zoom_factor;
 
             if (e.Delta > 0)
@@ -458,7 +449,7 @@ namespace PhotoDistorter
 
 
             // This uses mouse_move_point, the last position recorded by MouseMove and already
-            // Y-flipped, rather than the event position computed above.
+            // Y-flipped, rather than the event position.
             VecF2D mousepos_before_zoom = new VecF2D();
             mousepos_before_zoom.X = this.mouse_move_point.X / zoom_factor_old + this.viewport_display_info.camera_position.X;
             mousepos_before_zoom.Y = this.mouse_move_point.Y / zoom_factor_old + this.viewport_display_info.camera_position.Y;
@@ -525,8 +516,6 @@ namespace PhotoDistorter
             string program_path = Application.ExecutablePath;
             for (int i = System.Windows.Forms.Application.ExecutablePath.Length - 1; i > 0; i--)
             {
-                char c = System.Windows.Forms.Application.ExecutablePath.ElementAt(i);
-
                 if(Application.ExecutablePath.ElementAt(i)==Path.DirectorySeparatorChar){
                     program_path = Application.ExecutablePath.Substring(0,i);
                     break;
@@ -634,8 +623,8 @@ namespace PhotoDistorter
             // reports texture coordinates of that layer alone, even where other layers cover it.
             this.selected_image_layer.renderImageCoordinates(this.shader_program,this.viewport_display_info,(int)spline_smooth_numericUpDown.Value);
 
-            // Space for one RGBA pixel of four 4-byte floats. The channels are read at byte
-            // offsets 0, 4, 8 and 12.
+            // Space for one BGRA pixel of four 4-byte floats. Blue, green and red are read at
+            // byte offsets 0, 4 and 8.
             byte[] data = new byte[4 * 4];
 
 
@@ -643,19 +632,19 @@ namespace PhotoDistorter
             // origin at the bottom left.
             GL.ReadPixels<byte>((int)this.mouse_move_point.X, (int)mouse_move_point.Y, 1, 1, OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.Float, data);
 
-            float sss = 0;
-            float tt = 0;
-            float aa = 0;
+            float blue = 0;
+            float texture_y = 0;
+            float texture_x = 0;
 
-            sss = System.BitConverter.ToSingle(data, 0);
+            blue = System.BitConverter.ToSingle(data, 0);
 
-            // The remaining channels are only read when the first float equals 1. Otherwise tt and
-            // aa stay 0 and the mouse counts as off-texture below.
-            if (sss == 1)
+            // The picking pass draws blue 1 on the layer, so the texture coordinate in red and
+            // green is only read then. Otherwise texture_x and texture_y stay 0 and the mouse
+            // counts as off-texture below.
+            if (blue == 1)
             {
-                tt = System.BitConverter.ToSingle(data, 4);
-                aa = System.BitConverter.ToSingle(data, 8);
-                sss = System.BitConverter.ToSingle(data, 12);
+                texture_y = System.BitConverter.ToSingle(data, 4);
+                texture_x = System.BitConverter.ToSingle(data, 8);
             }
 
 
@@ -664,7 +653,7 @@ namespace PhotoDistorter
 
             // (0,0) is the cleared background and (1,1) is also treated as a miss. Both set the
             // sentinel -1, which MouseDown, addNewPoint and the magic lens test against.
-            if ((aa == 0 && tt == 0) || (aa == 1 && tt == 1))
+            if ((texture_x == 0 && texture_y == 0) || (texture_x == 1 && texture_y == 1))
             {
 
                 this.mouse_on_texture_point.X = -1;
@@ -674,8 +663,8 @@ namespace PhotoDistorter
             }
             else
             {
-                this.mouse_on_texture_point.X = aa;
-                this.mouse_on_texture_point.Y = tt;
+                this.mouse_on_texture_point.X = texture_x;
+                this.mouse_on_texture_point.Y = texture_y;
 
                 // Passes the picked texture coordinate to the shader. On a miss the uniforms keep
                 // their previous values.
@@ -751,7 +740,6 @@ namespace PhotoDistorter
                 //Draw mesh points
                 for (int i = 0; i < selected_image_layer.points_destination.Count; i++)
                 {
-                    VecF2D p_o = this.selected_image_layer.textureSpaceToViewPortSpace(this.selected_image_layer.points_origin.ElementAt(i), viewport_display_info);
                     VecF2D p_cur = this.selected_image_layer.textureSpaceToViewPortSpace(this.selected_image_layer.points_current.ElementAt(i), viewport_display_info);
                     VecF2D p_dest = this.selected_image_layer.textureSpaceToViewPortSpace(this.selected_image_layer.points_destination.ElementAt(i), viewport_display_info);
 
@@ -832,8 +820,6 @@ namespace PhotoDistorter
             double[,] v = this.selected_image_layer.mls_struct.v;
             double[,] p_star = this.selected_image_layer.mls_struct.p_star;
             double[,] q_star = this.selected_image_layer.mls_struct.q_star;
-
-            double[,] FA = this.selected_image_layer.mls_struct.FA;
 
             VecF2D f_v = new VecF2D();
             // X uses column one of M (Ma, Mc) and Y uses column two (Mb, Md). Swapping them would
@@ -2368,8 +2354,6 @@ namespace PhotoDistorter
             string program_path = Application.ExecutablePath;
             for (int i = System.Windows.Forms.Application.ExecutablePath.Length - 1; i > 0; i--)
             {
-                char c = System.Windows.Forms.Application.ExecutablePath.ElementAt(i);
-
                 if (Application.ExecutablePath.ElementAt(i) == Path.DirectorySeparatorChar)
                 {
                     program_path = Application.ExecutablePath.Substring(0, i);
@@ -2393,8 +2377,6 @@ namespace PhotoDistorter
             string program_path = Application.ExecutablePath;
             for (int i = System.Windows.Forms.Application.ExecutablePath.Length - 1; i > 0; i--)
             {
-                char c=System.Windows.Forms.Application.ExecutablePath.ElementAt(i);
-
                 if(Application.ExecutablePath.ElementAt(i)==Path.DirectorySeparatorChar){
                     program_path = Application.ExecutablePath.Substring(0,i);
                     break;
@@ -2683,9 +2665,8 @@ namespace PhotoDistorter
                 // to open it is ignored.
                 System.Diagnostics.Process.Start(target);
             }
-            catch (Exception err)
+            catch (Exception)
             {
-                string errormessage = err.Message;
             }
         }
 

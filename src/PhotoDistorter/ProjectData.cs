@@ -48,9 +48,8 @@ namespace PhotoDistorter
                 // A null value keeps the current list. Any other value replaces its whole
                 // contents.
                 if (value == null) return;
-                var temp = (ImageLayerData[])value;
                 imagelayers_data.Clear();
-                foreach (var item in temp)
+                foreach (var item in value)
                     imagelayers_data.Add(item);
             }
         }
