@@ -123,11 +123,11 @@ namespace PhotoDistorter
         public Viewport_Display_Info viewport_display_info=new Viewport_Display_Info { viewport_size = new VecF2D() };
 
         /// <summary>
-        /// 1 = idle (a red/green cursor cross is drawn), 2 = dragging a destination handle, 0 =
-        /// panning. MouseUp restores actionstate_backup.
+        /// add_new_point = idle (a red/green cursor cross is drawn), move_point = dragging a
+        /// destination handle, drag_all = panning. MouseUp restores actionstate_backup.
         /// </summary>
-        public int actionstate = 1;
-        public int actionstate_backup = 1;
+        public int actionstate = ActionState.add_new_point;
+        public int actionstate_backup = ActionState.add_new_point;
         /// <summary>
         /// Index into the selected layer's point lists. points_origin, points_current,
         /// points_destination and points_in_raster are kept the same length and index-aligned.
@@ -274,7 +274,7 @@ namespace PhotoDistorter
             // the new control size.
             this.adjustPositionsAndScales();
 
-            this.actionstate = 1;
+            this.actionstate = ActionState.add_new_point;
             this.actionstate_backup = this.actionstate;
             this.mouse_down_point = new VecF2D();
             this.mouse_move_point = new VecF2D();
@@ -709,13 +709,13 @@ namespace PhotoDistorter
             }
 
             // The magic lens redraws the selected layer within magic_lens_radius of the picked
-            // point. While a handle is being dragged (actionstate 2) it uses the partial alpha,
+            // point. While a handle is being dragged (move_point) it uses the partial alpha,
             // otherwise it is fully opaque.
             if (this.check_magiclens.Checked && this.mouse_on_texture_point.X!=-1 && this.mouse_on_texture_point.Y!=-1)
             {
                 GL.Uniform1(GL.GetUniformLocation(this.shader_program, "aktiv"), 1);
                 GL.Uniform1(GL.GetUniformLocation(this.shader_program, "magic_lens_radius"), this.magic_lens_radius);
-                if (actionstate == 2)
+                if (actionstate == ActionState.move_point)
                 {
                     GL.Uniform1(GL.GetUniformLocation(this.shader_program, "magic_lens_alpha"), this.magic_lens_alpha);
                 }
@@ -778,7 +778,7 @@ namespace PhotoDistorter
                 }
 
                 // In the idle state, a cursor cross and circle are drawn at the mouse position.
-                if (this.actionstate == 1)
+                if (this.actionstate == ActionState.add_new_point)
                 {
 
 
@@ -1000,7 +1000,7 @@ namespace PhotoDistorter
                     if (e.Button == MouseButtons.Left)
                     {
                         this.addNewPoint();
-                        this.actionstate = 2;
+                        this.actionstate = ActionState.move_point;
                         return;
                     }
                 }
@@ -1011,7 +1011,7 @@ namespace PhotoDistorter
             // stays in current_point_index for movePoint.
             if (min_dist < 10 && this.current_point_typ == point_typ_destination && e.Button == MouseButtons.Left)
             {
-                this.actionstate = 2;
+                this.actionstate = ActionState.move_point;
                 return;
             }
 
@@ -1029,7 +1029,7 @@ namespace PhotoDistorter
             {
                 // This else pairs with the right-click test only. A left click near a current
                 // cross or in empty space ends up here and pans.
-                this.actionstate = 0;
+                this.actionstate = ActionState.drag_all;
             }
         }
 
@@ -1047,10 +1047,10 @@ namespace PhotoDistorter
             {
                 switch (this.actionstate)
                 {
-                    case 0:
+                    case ActionState.drag_all:
                         this.dragAll();
                         break;
-                    case 2:
+                    case ActionState.move_point:
                         this.movePoint();
                         break;
                     default:
@@ -1369,7 +1369,7 @@ namespace PhotoDistorter
         }
 
         /// <summary>
-        /// Adds the image as a new front layer, selects it and resets the UI to MLS rigid (mode 4)
+        /// Adds the image as a new front layer, selects it and resets the UI to MLS rigid
         /// with full opacity and no edge fade. A missing file only shows a message.
         /// </summary>
         public void loadNewImageTexture(String _load_path)
@@ -1391,7 +1391,7 @@ namespace PhotoDistorter
             this.checkbeier.Checked = false;
             this.checkaffine.Checked = false;
             this.checksimilar.Checked = false;
-            this.selected_image_layer.distort_mode = 4;
+            this.selected_image_layer.distort_mode = DistortMode.mls_rigid;
             this.checkrigid.Checked = true;
 
             this.transparency_bar.Value = 100;
@@ -1558,25 +1558,25 @@ namespace PhotoDistorter
         /// </summary>
         public void refreshDistortionPreComputation()
         {
-            this.selected_image_layer.processRaster(true,this.pre_alignment_on,0, 0, 0, 0);
+            this.selected_image_layer.processRaster(true,this.pre_alignment_on,DistortMode.no_distortion, 0, 0, 0);
 
             if (this.checkaffine.Checked)
             {
-                this.selected_image_layer.distort_mode = 2;
-                this.selected_image_layer.mlsPreCompute(2);
-                this.selected_image_layer.mlsApply(2);
+                this.selected_image_layer.distort_mode = DistortMode.mls_affine;
+                this.selected_image_layer.mlsPreCompute(DistortMode.mls_affine);
+                this.selected_image_layer.mlsApply(DistortMode.mls_affine);
             }
             if (this.checksimilar.Checked)
             {
-                this.selected_image_layer.distort_mode = 3;
-                this.selected_image_layer.mlsPreCompute(3);
-                this.selected_image_layer.mlsApply(3);
+                this.selected_image_layer.distort_mode = DistortMode.mls_similar;
+                this.selected_image_layer.mlsPreCompute(DistortMode.mls_similar);
+                this.selected_image_layer.mlsApply(DistortMode.mls_similar);
             }
             if (this.checkrigid.Checked)
             {
-                this.selected_image_layer.distort_mode = 4;
-                this.selected_image_layer.mlsPreCompute(4);
-                this.selected_image_layer.mlsApply(4);
+                this.selected_image_layer.distort_mode = DistortMode.mls_rigid;
+                this.selected_image_layer.mlsPreCompute(DistortMode.mls_rigid);
+                this.selected_image_layer.mlsApply(DistortMode.mls_rigid);
             }
 
             if (this.checkcustomenergy.Checked)
@@ -1619,7 +1619,7 @@ namespace PhotoDistorter
 
             if (this.checkbeier.Checked == true)
             {
-                this.selected_image_layer.processRaster(true, this.pre_alignment_on, 1, (int)beier_neely_numericUpDown.Value
+                this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.beier_neely, (int)beier_neely_numericUpDown.Value
                     , this.beier_neely_parameter_a,
                     this.beier_neely_parameter_b);
             }
@@ -1628,11 +1628,11 @@ namespace PhotoDistorter
             {
                 if (this.selected_image_layer.points_current.Count < 2)
                 {
-                    this.selected_image_layer.processRaster(true, this.pre_alignment_on, 0, 0, 0, 0);
+                    this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.no_distortion, 0, 0, 0);
                     return;
                 }
 
-                this.selected_image_layer.processRaster(false,false, 2, 0, 0, 0);
+                this.selected_image_layer.processRaster(false,false, DistortMode.mls_affine, 0, 0, 0);
 
             }
 
@@ -1640,30 +1640,30 @@ namespace PhotoDistorter
             {
                 if (this.selected_image_layer.points_current.Count < 2)
                 {
-                    this.selected_image_layer.processRaster(true, this.pre_alignment_on, 0, 0, 0, 0);
+                    this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.no_distortion, 0, 0, 0);
                     return;
                 }
-                this.selected_image_layer.processRaster(false, false, 3, 0, 0, 0);
+                this.selected_image_layer.processRaster(false, false, DistortMode.mls_similar, 0, 0, 0);
             }
             if (this.checkrigid.Checked == true)
             {
                 if (this.selected_image_layer.points_current.Count < 2)
                 {
-                    this.selected_image_layer.processRaster(true, this.pre_alignment_on, 0, 0, 0, 0);
+                    this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.no_distortion, 0, 0, 0);
                     return;
                 }
-                this.selected_image_layer.processRaster(false, false, 4, 0, 0, 0);
+                this.selected_image_layer.processRaster(false, false, DistortMode.mls_rigid, 0, 0, 0);
             }
 
             if (this.checkcustomenergy.Checked == true)
             {
-                this.selected_image_layer.processRaster(false, false,5, 5, 0, 0);
+                this.selected_image_layer.processRaster(false, false,DistortMode.energy_minimization, 5, 0, 0);
             }
 
-            // With no mode checked, the layer is marked mode 0 and shown unwarped.
+            // With no mode checked, the layer is marked no_distortion and shown unwarped.
             if(!this.checkbeier.Checked && !this.checkaffine.Checked && !this.checksimilar.Checked && !this.checkrigid.Checked && !this.checkcustomenergy.Checked){
-                this.selected_image_layer.distort_mode=0;
-                this.selected_image_layer.processRaster(true, this.pre_alignment_on, 0, 0, 0, 0);
+                this.selected_image_layer.distort_mode=DistortMode.no_distortion;
+                this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.no_distortion, 0, 0, 0);
             }
 
             this.Render();
@@ -1721,7 +1721,7 @@ namespace PhotoDistorter
         {
             if (checkbeier.Checked == true)
             {
-                this.selected_image_layer.distort_mode = 1;
+                this.selected_image_layer.distort_mode = DistortMode.beier_neely;
                 beier_neely_numericUpDown.Enabled = true;
                 beier_neely_parameter_a_text.Enabled = true;
                 beier_neely_parameter_b_text.Enabled = true;
@@ -1751,9 +1751,9 @@ namespace PhotoDistorter
         {
             if (checkaffine.Checked == true)
             {
-                this.selected_image_layer.distort_mode = 2;
-                this.selected_image_layer.mlsPreCompute(2);
-                this.selected_image_layer.mlsApply(2);
+                this.selected_image_layer.distort_mode = DistortMode.mls_affine;
+                this.selected_image_layer.mlsPreCompute(DistortMode.mls_affine);
+                this.selected_image_layer.mlsApply(DistortMode.mls_affine);
 
                 this.checkbeier.Checked = false;
                 beier_neely_numericUpDown.Enabled = false;
@@ -1772,9 +1772,9 @@ namespace PhotoDistorter
         {
             if (checksimilar.Checked == true)
             {
-                this.selected_image_layer.distort_mode = 3;
-                this.selected_image_layer.mlsPreCompute(3);
-                this.selected_image_layer.mlsApply(3);
+                this.selected_image_layer.distort_mode = DistortMode.mls_similar;
+                this.selected_image_layer.mlsPreCompute(DistortMode.mls_similar);
+                this.selected_image_layer.mlsApply(DistortMode.mls_similar);
 
                 this.checkbeier.Checked = false;
                 beier_neely_numericUpDown.Enabled = false;
@@ -1793,9 +1793,9 @@ namespace PhotoDistorter
         {
             if (checkrigid.Checked == true)
             {
-                this.selected_image_layer.distort_mode = 4;
-                this.selected_image_layer.mlsPreCompute(4);
-                this.selected_image_layer.mlsApply(4);
+                this.selected_image_layer.distort_mode = DistortMode.mls_rigid;
+                this.selected_image_layer.mlsPreCompute(DistortMode.mls_rigid);
+                this.selected_image_layer.mlsApply(DistortMode.mls_rigid);
 
                 this.checkbeier.Checked = false;
                 beier_neely_numericUpDown.Enabled = false;
@@ -1816,7 +1816,7 @@ namespace PhotoDistorter
         {
             if (checkcustomenergy.Checked == true)
             {
-                this.selected_image_layer.distort_mode = 5;
+                this.selected_image_layer.distort_mode = DistortMode.energy_minimization;
 
                 this.checkbeier.Checked = false;
                 beier_neely_numericUpDown.Enabled = false;
@@ -1827,7 +1827,7 @@ namespace PhotoDistorter
                 this.checksimilar.Checked = false;
                 this.checkrigid.Checked = false;
 
-                this.selected_image_layer.processRaster(false, false, 5, 5, 0, 0);
+                this.selected_image_layer.processRaster(false, false, DistortMode.energy_minimization, 5, 0, 0);
 
             }
             this.applyChange();
@@ -2134,17 +2134,17 @@ namespace PhotoDistorter
 
                     // First the layer is shown unwarped, then the saved mode below reapplies the
                     // warp.
-                    this.selected_image_layer.processRaster(true, this.pre_alignment_on, 0, 0, 0, 0);
+                    this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.no_distortion, 0, 0, 0);
 
                     
 
 
 
 
-                    if (image_data.distort_mode == 0)
+                    if (image_data.distort_mode == DistortMode.no_distortion)
                     {
-                        this.selected_image_layer.distort_mode = 0;
-                        this.selected_image_layer.processRaster(true, this.pre_alignment_on, 0, 0, 0, 0);
+                        this.selected_image_layer.distort_mode = DistortMode.no_distortion;
+                        this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.no_distortion, 0, 0, 0);
                         this.checkbeier.Checked = false;
                         this.checkaffine.Checked = false;
                         this.checksimilar.Checked = false;
@@ -2153,7 +2153,7 @@ namespace PhotoDistorter
                     }
 
                     //setting mode
-                    if (image_data.distort_mode == 1)
+                    if (image_data.distort_mode == DistortMode.beier_neely)
                     {
                         // Setting these controls fires their change handlers, which may call
                         // applyChange on the layer that is selected at that moment.
@@ -2168,16 +2168,16 @@ namespace PhotoDistorter
                         this.checkrigid.Checked = false;
                         this.checkcustomenergy.Checked = false;
 
-                        this.selected_image_layer.distort_mode = 1;
+                        this.selected_image_layer.distort_mode = DistortMode.beier_neely;
                         // The iteration count that is actually used comes from the project-wide
                         // value, and it overrides the per-layer value set above.
                         this.beier_neely_numericUpDown.Value=(decimal)project_data.beier_neely_iterations;
-                        this.selected_image_layer.processRaster(true, this.pre_alignment_on,1, project_data.beier_neely_iterations
+                        this.selected_image_layer.processRaster(true, this.pre_alignment_on,DistortMode.beier_neely, project_data.beier_neely_iterations
                             , this.beier_neely_parameter_a,
                             this.beier_neely_parameter_b);
                     }
 
-                    if (image_data.distort_mode == 2)
+                    if (image_data.distort_mode == DistortMode.mls_affine)
                     {
                         this.checkbeier.Checked = false;
                         this.checkaffine.Checked = true;
@@ -2185,12 +2185,12 @@ namespace PhotoDistorter
                         this.checkrigid.Checked = false;
                         this.checkcustomenergy.Checked = false;
 
-                        this.selected_image_layer.distort_mode = 2;
-                        this.selected_image_layer.mlsPreCompute(2);
-                        this.selected_image_layer.processRaster(true, this.pre_alignment_on, 2, 0, 0, 0);
+                        this.selected_image_layer.distort_mode = DistortMode.mls_affine;
+                        this.selected_image_layer.mlsPreCompute(DistortMode.mls_affine);
+                        this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.mls_affine, 0, 0, 0);
                     }
 
-                    if (image_data.distort_mode == 3)
+                    if (image_data.distort_mode == DistortMode.mls_similar)
                     {
                         this.checkbeier.Checked = false;
                         this.checkaffine.Checked = false;
@@ -2198,12 +2198,12 @@ namespace PhotoDistorter
                         this.checkrigid.Checked = false;
                         this.checkcustomenergy.Checked = false;
 
-                        this.selected_image_layer.distort_mode = 3;
-                        this.selected_image_layer.mlsPreCompute(3);
-                        this.selected_image_layer.processRaster(true, this.pre_alignment_on, 3, 0, 0, 0);
+                        this.selected_image_layer.distort_mode = DistortMode.mls_similar;
+                        this.selected_image_layer.mlsPreCompute(DistortMode.mls_similar);
+                        this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.mls_similar, 0, 0, 0);
                     }
 
-                    if (image_data.distort_mode == 4)
+                    if (image_data.distort_mode == DistortMode.mls_rigid)
                     {
                         this.checkbeier.Checked = false;
                         this.checkaffine.Checked = false;
@@ -2211,12 +2211,12 @@ namespace PhotoDistorter
                         this.checkrigid.Checked = true;
                         this.checkcustomenergy.Checked = false;
 
-                        this.selected_image_layer.distort_mode = 4;
-                        this.selected_image_layer.mlsPreCompute(4);
-                        this.selected_image_layer.processRaster(true, this.pre_alignment_on, 4, 0, 0, 0);
+                        this.selected_image_layer.distort_mode = DistortMode.mls_rigid;
+                        this.selected_image_layer.mlsPreCompute(DistortMode.mls_rigid);
+                        this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.mls_rigid, 0, 0, 0);
                     }
 
-                    if (image_data.distort_mode == 5)
+                    if (image_data.distort_mode == DistortMode.energy_minimization)
                     {
                         this.checkbeier.Checked = false;
                         this.checkaffine.Checked = false;
@@ -2224,10 +2224,10 @@ namespace PhotoDistorter
                         this.checkrigid.Checked = false;
                         this.checkcustomenergy.Checked = true;
 
-                        this.selected_image_layer.distort_mode = 5;
+                        this.selected_image_layer.distort_mode = DistortMode.energy_minimization;
                         // On load, custom energy runs processRaster with 10. The checkbox handler
                         // uses 5.
-                        this.selected_image_layer.processRaster(true, this.pre_alignment_on, 5, 10, 0, 0);
+                        this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.energy_minimization, 10, 0, 0);
                     }
 
                     // loaded becomes true only after at least one layer was restored.
@@ -2544,29 +2544,29 @@ namespace PhotoDistorter
         {
             this.loadLayerSettings(_layer_index);
 
-            this.selected_image_layer.processRaster(true, this.pre_alignment_on, 0, 0, 0, 0);
+            this.selected_image_layer.processRaster(true, this.pre_alignment_on, DistortMode.no_distortion, 0, 0, 0);
 
             if (this.checkaffine.Checked == true)
             {
-                this.selected_image_layer.distort_mode = 2;
-                this.selected_image_layer.mlsPreCompute(2);
-                this.selected_image_layer.mlsApply(2);
+                this.selected_image_layer.distort_mode = DistortMode.mls_affine;
+                this.selected_image_layer.mlsPreCompute(DistortMode.mls_affine);
+                this.selected_image_layer.mlsApply(DistortMode.mls_affine);
 
             }
 
             if (this.checksimilar.Checked == true)
             {
-                this.selected_image_layer.distort_mode = 3;
-                this.selected_image_layer.mlsPreCompute(3);
-                this.selected_image_layer.mlsApply(3);
+                this.selected_image_layer.distort_mode = DistortMode.mls_similar;
+                this.selected_image_layer.mlsPreCompute(DistortMode.mls_similar);
+                this.selected_image_layer.mlsApply(DistortMode.mls_similar);
 
             }
 
             if (this.checkrigid.Checked == true)
             {
-                this.selected_image_layer.distort_mode = 4;
-                this.selected_image_layer.mlsPreCompute(4);
-                this.selected_image_layer.mlsApply(4);
+                this.selected_image_layer.distort_mode = DistortMode.mls_rigid;
+                this.selected_image_layer.mlsPreCompute(DistortMode.mls_rigid);
+                this.selected_image_layer.mlsApply(DistortMode.mls_rigid);
             }
 
             this.applyChange();
@@ -2594,7 +2594,7 @@ namespace PhotoDistorter
                 }
             }
 
-            if (this.selected_image_layer.distort_mode == 0)
+            if (this.selected_image_layer.distort_mode == DistortMode.no_distortion)
             {
                 this.checkbeier.Checked = false;
                 this.checkaffine.Checked = false;
@@ -2603,7 +2603,7 @@ namespace PhotoDistorter
                 this.checkcustomenergy.Checked = false;
             }
 
-            if (this.selected_image_layer.distort_mode == 1)
+            if (this.selected_image_layer.distort_mode == DistortMode.beier_neely)
             {
                 this.beier_neely_numericUpDown.Value = this.selected_image_layer.beier_neely_parameter.iterations;
                 this.beier_neely_parameter_a = this.selected_image_layer.beier_neely_parameter.a;
@@ -2617,7 +2617,7 @@ namespace PhotoDistorter
                 this.checkcustomenergy.Checked = false;
             }
 
-            if (this.selected_image_layer.distort_mode == 2)
+            if (this.selected_image_layer.distort_mode == DistortMode.mls_affine)
             {
                 this.checkbeier.Checked = false;
                 this.checkaffine.Checked = true;
@@ -2626,7 +2626,7 @@ namespace PhotoDistorter
                 this.checkcustomenergy.Checked = false;
             }
 
-            if (this.selected_image_layer.distort_mode == 3)
+            if (this.selected_image_layer.distort_mode == DistortMode.mls_similar)
             {
                 this.checkbeier.Checked = false;
                 this.checkaffine.Checked = false;
@@ -2635,7 +2635,7 @@ namespace PhotoDistorter
                 this.checkcustomenergy.Checked = false;
             }
 
-            if (this.selected_image_layer.distort_mode == 4)
+            if (this.selected_image_layer.distort_mode == DistortMode.mls_rigid)
             {
                
                 this.checkbeier.Checked = false;
@@ -2645,7 +2645,7 @@ namespace PhotoDistorter
                 this.checkcustomenergy.Checked = false;
             }
 
-            if (this.selected_image_layer.distort_mode == 5)
+            if (this.selected_image_layer.distort_mode == DistortMode.energy_minimization)
             {
                 this.checkbeier.Checked = false;
                 this.checkaffine.Checked = false;
