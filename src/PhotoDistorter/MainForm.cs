@@ -2300,9 +2300,9 @@ namespace PhotoDistorter
 
         private void setGridToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            ControlForm_SetGrid CS=new ControlForm_SetGrid(this);
-            CS.TopMost = true;
-            CS.Show();
+            ControlForm_SetGrid set_grid=new ControlForm_SetGrid(this);
+            set_grid.TopMost = true;
+            set_grid.Show();
         }
 
         private void distort_bar_Scroll(object sender, EventArgs e)
