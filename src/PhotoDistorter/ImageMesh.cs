@@ -354,15 +354,15 @@ namespace PhotoDistorter
         }
 
         /// <summary>
-        /// The destination must already be sized (source size * smooth_faktor) in each direction
+        /// The destination must already be sized (source size * _smooth_faktor) in each direction
         /// and hold an object in every slot.
         /// </summary>
-        public void createSplineSmoothedGrid(ref VecF2D[,] _source_grid ,ref VecF2D[,] _destination_smooth_grid,int smooth_faktor)
+        public void createSplineSmoothedGrid(ref VecF2D[,] _source_grid ,ref VecF2D[,] _destination_smooth_grid,int _smooth_faktor)
         {
 
             // Without smoothing the points are copied one to one, so the destination must be at
             // least as large as the source.
-            if (smooth_faktor <= 1)
+            if (_smooth_faktor <= 1)
             {
                 for (int x = 0; x < _source_grid.GetLength(0); x++)
                 {
@@ -391,14 +391,14 @@ namespace PhotoDistorter
 
 
 
-            // Pass one fits a spline along each source row and writes only every smooth_faktor-th
+            // Pass one fits a spline along each source row and writes only every _smooth_faktor-th
             // destination row.
-            for (int y = 0; y < _destination_smooth_grid.GetLength(1); y = y + smooth_faktor)
+            for (int y = 0; y < _destination_smooth_grid.GetLength(1); y = y + _smooth_faktor)
             {
                 for (int z = 0; z < tsize; z++)
                 {
-                    x_temp[z] = _source_grid[z, y / smooth_faktor].X;
-                    y_temp[z] = _source_grid[z, y / smooth_faktor].Y;
+                    x_temp[z] = _source_grid[z, y / _smooth_faktor].X;
+                    y_temp[z] = _source_grid[z, y / _smooth_faktor].Y;
                     ts[z] = z;
                 }
                 // Only two points, the dialog's minimum, fall back to the cubic builder.
@@ -439,8 +439,8 @@ namespace PhotoDistorter
             {
                 for (int y = 0; y < tsize_y; y++)
                 {
-                    x_temp[y] = (_destination_smooth_grid[x, y * smooth_faktor].X);
-                    y_temp[y] = (_destination_smooth_grid[x, y * smooth_faktor].Y);
+                    x_temp[y] = (_destination_smooth_grid[x, y * _smooth_faktor].X);
+                    y_temp[y] = (_destination_smooth_grid[x, y * _smooth_faktor].Y);
                     ts_y[y] = y;
                 }
 
